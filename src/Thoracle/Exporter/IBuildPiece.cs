@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Thoracle {
+    public interface IBuildPiece {
+        GameObject GetPieceObject(Transform parent);
+    }
+}
