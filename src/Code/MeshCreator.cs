@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
 
-namespace Pelmelix
+namespace Thoracle
 {
   public static class MeshCreator
   {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ThoracleMod;
+using static Thoracle.ThoracleMod;
 using UnityEngine;
 using static UnityEngine.Mathf;
 

@@ -120,7 +120,7 @@ namespace Thoracle
                 TransformUtility.FindRecursive(miniaturKarve.transform, "Karve_Sail");
             }
 
-            MeshRenderer meshRenderer = miniaturKarve.GetComponentInChildren<MeshRenderer>();
+            MeshRenderer meshRenderer = miniaturKarve.GetComponentInChildren<MeshRenderer>(true);
             meshRenderer.sharedMaterial.renderQueue = Registry.GetRenderQueue(Registry.ChildObject.MiniKarve);
             meshRenderer.material.renderQueue       = Registry.GetRenderQueue(Registry.ChildObject.MiniKarve);
             miniaturKarve.transform.localPosition = new Vector3(0, -0.2f, 0);

@@ -358,7 +358,7 @@ namespace Thoracle
             var mySky = outerSphere.GetComponent<Sky>();
             if (mySky != null) 
                 mySky.StartVision(this);
-            var myOcean = outerSphere.GetComponent<global::Ocean>();
+            var myOcean = outerSphere.GetComponent<Ocean>();
             if (myOcean != null) myOcean.StartVision(this);
             
             if (thoracleAudioMan != null)
@@ -389,7 +389,7 @@ namespace Thoracle
                 if(mySky != null)
                     mySky.EndVision(this);
                 
-                Ocean myOcean = this.outerSphere.GetComponent<global::Ocean>();
+                Ocean myOcean = this.outerSphere.GetComponent<Ocean>();
                 if(myOcean != null)
                     myOcean.EndVision(this);
                 

@@ -276,7 +276,7 @@ namespace Thoracle
                     Material woodMat = MaterialCreator.GetMaterialByName(normalWood);
                     woodMat = MaterialCreator.GetMaterialByName(corewood);
 
-                    GameObject decoObj = CreateCopiedObject(serpent, "miniSerpent", new Material(woodMat));
+                    GameObject decoObj = CreateCopiedObject(serpent, Serpent, new Material(woodMat));
                     decoObj.transform.SetParent(parent, false);
                     decoObj.transform.localPosition = localPosition;
                     decoObj.transform.localRotation = Quaternion.Euler(-60f, 0f, 0f); ;

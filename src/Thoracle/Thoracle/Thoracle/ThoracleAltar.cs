@@ -792,6 +792,7 @@ namespace Thoracle
                 {
                     m_isBeingDestroyed = true;
                 }
+                comp.Damage(hit);
             }
         }
         // Identifies this interactable as part of standard build-type destruction flows.
