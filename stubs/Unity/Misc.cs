@@ -266,5 +266,16 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
+        // Loading a scene destroys every object of the current one that was not kept with DontDestroyOnLoad.
+        public static void LoadScene(string sceneName)
+        {
+            foreach (GameObject go in Object.s_live.OfType<GameObject>().ToList())
+            {
+                if (go != null && go.transform.parent == null && go.inScene && !go.m_dontDestroyOnLoad)
+                {
+                    Object.DestroyImmediate(go);
+                }
+            }
+        }
     }
 }

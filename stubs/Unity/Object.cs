@@ -336,6 +336,8 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
+            GameObject go = target as GameObject ?? ((Component)target).gameObject;
+            go.transform.root.gameObject.m_dontDestroyOnLoad = true;
         }
     }
 
@@ -368,6 +370,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal readonly List<Component> m_components = new List<Component>();
         [NonSerialized] internal bool m_activeSelf = true;
+        [NonSerialized] internal bool m_dontDestroyOnLoad;
         // Set on the game's prefab assets: they are not in the scene, so their scripts never wake.
         [NonSerialized] public bool m_isPrefabAsset;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
 
 public static class GameContent
 {
@@ -18,24 +19,19 @@ public static class GameContent
     static readonly Dictionary<string, Material> s_materials = new Dictionary<string, Material>();
     static Mesh s_box;
 
-    // Starts a world as Valheim does when a player enters it: the game's managers wake, the locations
-    // are set up, the local player and the console appear, and the world clock stands at that day and hour.
+    static GameObject s_gameMain;
+
+    // Starts a world as Valheim does when a player enters it: the previous scene goes, the game's managers
+    // wake, the locations are set up, the local player appears, and the clock stands at that day and hour.
     public static Player StartWorld(int day, int hour)
     {
-        var main = new GameObject("_GameMain");
-        main.SetActive(false);
-        main.AddComponent<ZNet>();
-        ZNetScene scene = main.AddComponent<ZNetScene>();
-        ObjectDB db = main.AddComponent<ObjectDB>();
-        EnvMan env = main.AddComponent<EnvMan>();
-        AudioMan audio = main.AddComponent<AudioMan>();
-        main.AddComponent<MessageHud>();
-        main.AddComponent<Tutorial>();
-        ZoneSystem zones = main.AddComponent<ZoneSystem>();
-        main.AddComponent<Terminal>();
-        Load(scene, db, env, audio, zones);
+        SceneManager.LoadScene("main");
+        if (s_gameMain == null)
+        {
+            s_gameMain = Load();
+        }
         Localization.instance.SetupLanguage(PlayerPrefs.GetString("language", "English"));
-        main.SetActive(true);
+        Object.Instantiate(s_gameMain);
         ZoneSystem.instance.SetupLocations();
 
         var playerObject = new GameObject("Player");
@@ -45,12 +41,20 @@ public static class GameContent
         player.m_eye.localPosition = new Vector3(0f, 1.6f, 0f);
         playerObject.transform.position = new Vector3(0f, 0f, -3f);
         Player.m_localPlayer = player;
-        ZNet.instance.SetNetTime(day * env.m_dayLengthSec + hour * env.m_dayLengthSec / 24.0);
+        ZNet.instance.SetNetTime(day * EnvMan.instance.m_dayLengthSec + hour * EnvMan.instance.m_dayLengthSec / 24.0);
         return player;
     }
 
-    static void Load(ZNetScene scene, ObjectDB db, EnvMan env, AudioMan audio, ZoneSystem zones)
+    // The game's managers as one prefab, with all of the game's content.
+    static GameObject Load()
     {
+        GameObject main = Asset("_GameMain", typeof(ZNet), typeof(ZNetScene), typeof(ObjectDB), typeof(EnvMan), typeof(AudioMan),
+            typeof(MessageHud), typeof(Tutorial), typeof(ZoneSystem), typeof(Terminal));
+        ZNetScene scene = main.GetComponent<ZNetScene>();
+        ObjectDB db = main.GetComponent<ObjectDB>();
+        EnvMan env = main.GetComponent<EnvMan>();
+        AudioMan audio = main.GetComponent<AudioMan>();
+        ZoneSystem zones = main.GetComponent<ZoneSystem>();
         Shader standard = new Shader("Standard").AddProperty("_Color", ShaderPropertyType.Color, ShaderPropertyFlags.MainColor)
             .AddProperty("_MainTex", ShaderPropertyType.Texture, ShaderPropertyFlags.MainTexture)
             .AddProperty("_Glossiness", ShaderPropertyType.Range).AddProperty("_Metallic", ShaderPropertyType.Range);
@@ -146,6 +150,7 @@ public static class GameContent
         GameObject bowl = Visual(eikthyrnir, "offeraltar", "blackmarble_item");
         bowl.AddComponent<OfferingBowl>();
         zones.m_locations.Add(new ZoneSystem.ZoneLocation { m_prefabName = "Eikthyrnir", m_prefab = new SoftReferenceableAssets.SoftReference<GameObject>(eikthyrnir) });
+        return main;
     }
 
     static GameObject Asset(string name, params System.Type[] components)
