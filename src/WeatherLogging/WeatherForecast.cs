@@ -21,7 +21,7 @@ namespace Thoracle
                 var w = GetForecast(startDay, startHour + i, biome, position);
 
                 float dayFraction = (startHour + i) / 24f;
-                if (dayFraction > 1)
+                while (dayFraction >= 1)
                     dayFraction -= 1;
                 w.simulatedDayFraction = dayFraction;
                 result.Add(w);
