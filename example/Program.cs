@@ -38,7 +38,7 @@ public static class Program
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
             {
-                Console.WriteLine("Not understood: " + line);
+                Console.WriteLine(e is ArgumentException ? e.Message : "Not understood: " + line);
             }
         }
     }
@@ -90,8 +90,11 @@ public static class Program
             case "tree":
                 TransformUtility.PrintFullTree(altar.transform, false).Split('\n').Where(l => l.Contains("GameObject")).ToList().ForEach(Console.WriteLine);
                 break;
+            case "":
+                Console.WriteLine("Empty line.");
+                break;
             default:
-                Console.WriteLine("Unknown command: " + string.Join(" ", words));
+                Console.WriteLine("Unknown command: " + words[0]);
                 break;
         }
     }
@@ -100,7 +103,7 @@ public static class Program
     {
         if (index < 0 || index > 8)
         {
-            throw new ArgumentException("hook");
+            throw new ArgumentException("No hook " + index + ", the hooks are 0 to 8.");
         }
         return altar.GetComponentsInChildren<SacrificeHook>(true).Single(h => h.HookIndex == index);
     }

@@ -161,8 +161,7 @@ namespace BepInEx.Configuration
             ConfigEntryBase existing = entries.FirstOrDefault(e => e.Definition.Section == definition.Section && e.Definition.Key == definition.Key);
             if (existing != null)
             {
-                return existing as ConfigEntry<T>
-                    ?? throw new ArgumentException($"The setting [{definition.Section}] {definition.Key} is already bound with type {existing.GetType().GetGenericArguments()[0].Name}.");
+                return (ConfigEntry<T>)existing;
             }
             var entry = new ConfigEntry<T>(definition, defaultValue, description);
             int i = orphans.FindIndex(o => o.Section == definition.Section && o.Key == definition.Key);
@@ -170,10 +169,9 @@ namespace BepInEx.Configuration
             {
                 try
                 {
-                    Type t = typeof(T);
-                    entry.Value = (T)(t.IsEnum ? Enum.Parse(t, orphans[i].Value, true) : Convert.ChangeType(orphans[i].Value, t, CultureInfo.InvariantCulture));
+                    entry.Value = (T)Convert.ChangeType(orphans[i].Value, typeof(T), CultureInfo.InvariantCulture);
                 }
-                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                catch (FormatException)
                 {
                     // Unparsable value: keep the default.
                 }
@@ -228,21 +226,10 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
-
         public static List<BaseUnityPlugin> LoadPlugins(Assembly assembly)
         {
-            Type[] types;
-            try
-            {
-                types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                types = e.Types.Where(t => t != null).ToArray();
-            }
             var loaded = new List<BaseUnityPlugin>();
-            foreach (Type type in types.Where(t => !t.IsAbstract && typeof(BaseUnityPlugin).IsAssignableFrom(t)))
+            foreach (Type type in assembly.GetTypes().Where(t => !t.IsAbstract && typeof(BaseUnityPlugin).IsAssignableFrom(t)))
             {
                 BepInPlugin info = type.GetCustomAttribute<BepInPlugin>();
                 if (info == null)
@@ -253,7 +240,6 @@ namespace BepInEx.Bootstrap
                 var go = new UnityEngine.GameObject(info.GUID);
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 var plugin = (BaseUnityPlugin)go.AddComponent(type);
-                Plugins.Add(plugin);
                 loaded.Add(plugin);
             }
             return loaded;
