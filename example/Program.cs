@@ -88,7 +88,7 @@ public static class Program
                 Wait(float.Parse(words[1]));
                 break;
             case "tree":
-                TransformUtility.PrintFullTree(altar.transform, false).Split('\n').Where(l => l.Contains("GameObject")).ToList().ForEach(Console.WriteLine);
+                Console.Write(TransformUtility.PrintFullTree(altar.transform, false));
                 break;
             case "":
                 Console.WriteLine("Empty line.");
