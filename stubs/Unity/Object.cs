@@ -372,7 +372,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_activeSelf = true;
         [NonSerialized] internal bool m_dontDestroyOnLoad;
         // Set on the game's prefab assets: they are not in the scene, so their scripts never wake.
-        [NonSerialized] public bool m_isPrefabAsset;
+        [NonSerialized] internal bool m_isPrefabAsset;
 
         public GameObject() : this("New Game Object")
         {
