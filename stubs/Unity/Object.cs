@@ -604,10 +604,6 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public bool isActiveAndEnabled
-        {
-            get { return m_enabled && gameObject.activeInHierarchy; }
-        }
     }
 
     public class Coroutine
@@ -685,11 +681,6 @@ namespace UnityEngine
                 s_coroutines.Add(co);
             }
             return co;
-        }
-
-        public void StopAllCoroutines()
-        {
-            s_coroutines.RemoveAll(c => c.m_owner == this);
         }
 
         static bool Step(Coroutine co)

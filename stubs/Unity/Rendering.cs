@@ -351,11 +351,6 @@ namespace UnityEngine
             set { m_vertices = (Vector3[])value.Clone(); }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_normals.Clone(); }
-        }
-
         public int[] triangles
         {
             get { return (int[])m_triangles.Clone(); }
@@ -385,12 +380,6 @@ namespace UnityEngine
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             m_uvs[channel] = uvs.ToArray();
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(m_uvs[channel] ?? new Vector2[0]);
         }
 
         public void GetVertices(List<Vector3> vertices)
