@@ -784,7 +784,8 @@ namespace UnityEngine
             Run(all, MonoBehaviour.FixedUpdateIdx);
             Run(all, MonoBehaviour.UpdateIdx);
             MonoBehaviour.StepCoroutines();
-            foreach (ParticleSystem ps in Object.s_live.OfType<ParticleSystem>().ToArray())
+            ParticleSystem.s_all.RemoveAll(ps => ps.m_destroyed);
+            foreach (ParticleSystem ps in ParticleSystem.s_all.ToArray())
             {
                 if (ps.gameObject.activeInHierarchy && ps.gameObject.inScene)
                 {

@@ -163,6 +163,12 @@ namespace UnityEngine
         internal List<Particle> m_particles = new List<Particle>();
         internal float m_emitAccumulator;
         [NonSerialized] readonly System.Random m_random = new System.Random(1);
+        internal static readonly List<ParticleSystem> s_all = new List<ParticleSystem>();
+
+        public ParticleSystem()
+        {
+            s_all.Add(this);
+        }
 
         internal override void OnAdded()
         {
