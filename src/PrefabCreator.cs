@@ -16,12 +16,12 @@ namespace Thoracle {
     public static void ExtractObjects(ZoneSystem __instance) {
       string name = GetPrefabName();
 
-      if (ZNetScene.instance?.GetPrefab(name) != null || extractedObjects.ContainsKey(name)) {
+      if (ZNetScene.instance?.GetPrefab(name) != null) {
         return;
       }
 
       var location = __instance.m_locations.Find(l => l.m_prefabName == tempSolution_locationName);
-      if (location != null) {
+      if (location != null && !extractedObjects.ContainsKey(name)) {
         location.m_prefab.LoadAsync();
         location.m_prefab.WaitForLoadToComplete();
         var prefab = location.m_prefab;
@@ -48,12 +48,15 @@ namespace Thoracle {
       }
 
       // Wir machen einen temporären Klon der Kiste als Basis für das Skript-Ziel
-      GameObject logicInstance = Object.Instantiate(woodChestInstance);
+      GameObject container = new GameObject(name + "_Prefab");
+      container.SetActive(false);
+      Object.DontDestroyOnLoad(container);
+      GameObject logicInstance = Object.Instantiate(woodChestInstance, container.transform);
       logicInstance.name = name; // "prefabName" in Valheim ist oft der Name
       Object.DontDestroyOnLoad(logicInstance);
 
       // Die Kiste selbst soll unsichtbar sein, aber ihre Buttons behalten!
-      foreach (var channelRenderer in logicInstance.GetComponentsInChildren<Renderer>()) {
+      foreach (var channelRenderer in logicInstance.GetComponentsInChildren<Renderer>(true)) {
         channelRenderer.enabled = false;
       }
 
@@ -67,13 +70,13 @@ namespace Thoracle {
       visualsClone.transform.localRotation = Quaternion.identity;
 
       // Reinige den Klon (entferne alle Scripts aus UNSEREM Visual-Teil)
-      foreach (var script in visualsClone.GetComponentsInChildren<MonoBehaviour>()) {
+      foreach (var script in visualsClone.GetComponentsInChildren<MonoBehaviour>(true)) {
         Object.DestroyImmediate(script);
       }
 
       if (material != null) {
         // Alle Renderer im Visuals-Klon finden
-        Renderer[] renderers = visualsClone.GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = visualsClone.GetComponentsInChildren<Renderer>(true);
         foreach (Renderer rend in renderers) {
           {
             // Neuen Material-Instanz vom Renderer holen (in Unity 6 ggf. rend.materials verwenden, um Material-Zählfehler zu vermeiden)

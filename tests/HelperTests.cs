@@ -215,6 +215,15 @@ public class HelperTests
         Assert.DoesNotContain(Game.Log, l => l.StartsWith("Error"));
         Assert.All(meshes, m => Assert.NotEmpty(m.triangles));
         Assert.All(meshes, m => Assert.InRange(m.triangles.Max(), 0, m.vertices.Length - 1));
+
+        // Each corner of the box keeps its first arc point, the plane's back faces have vertices of their own, and the spheres' V rises from zero at the cutoff.
+        Assert.Contains(meshes[2].vertices, v => v == new Vector3(-0.4f, 0.25f, 1f));
+        int[] plane = meshes[7].triangles;
+        Assert.Empty(plane.Where((v, i) => i % 12 < 6).Intersect(plane.Where((v, i) => i % 12 >= 6)));
+        foreach (Mesh sphere in new[] { MeshCreator.CreateSphere(0.5f), MeshCreator.CreateInvertedSphere(0.5f) })
+        {
+            Assert.All(sphere.uv.Select((uv, i) => (uv.y, ring: i / 25)), v => Assert.Equal(Mathf.Max(0f, (1f - v.ring / 24f - 0.3333f) / (1f - 0.3333f)), v.y, 4));
+        }
     }
 
     [Fact]
@@ -257,11 +266,16 @@ public class HelperTests
         Assert.Single(ZNetScene.instance.m_prefabs, p => p == piece);
         Assert.All(piece.transform.Find("new").GetComponents<Renderer>(), r => Assert.False(r.enabled));
         Transform visuals = piece.transform.Find("Visuals");
-        Renderer bowl = visuals.GetComponentInChildren<Renderer>();
+        Renderer bowl = visuals.GetComponentInChildren<Renderer>(true);
         Assert.True(bowl.enabled);
         Assert.Equal("blackmarble_item", bowl.sharedMaterial.name);
         Assert.NotSame(MaterialCreator.GetMaterialByName("blackmarble_item"), bowl.sharedMaterial);
         Assert.Empty(visuals.GetComponentsInChildren<MonoBehaviour>(true));
         Assert.Equal("$piece_thoracle", piece.GetComponent<Piece>().m_name);
+        Assert.Null(piece.GetComponent<ZNetView>().GetZDO());
+
+        Game.Start();
+        PrefabCreator.ExtractObjects(ZoneSystem.instance);
+        Assert.Same(piece, ZNetScene.instance.GetPrefab(PrefabCreator.GetPrefabName()));
     }
 }

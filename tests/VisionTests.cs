@@ -63,6 +63,7 @@ public class VisionTests
         Assert.True(Vision.IsVisionActive());
         Assert.Equal(0f, sphere.GetColor("_Color").a);
         Assert.True(Child(Registry.ChildObject.MiniKarve).gameObject.activeInHierarchy);
+        Assert.All(ZNetScene.instance.GetPrefab("Karve").GetComponentsInChildren<MeshRenderer>(true), r => Assert.Equal(("karve_wood", 2000), (r.sharedMaterial.name, r.sharedMaterial.renderQueue)));
         Run(10f, w => hours.Add(Mathf.Floor(w.GetCurrentDayFraction() * 24f + 0.01f)));
 
         Assert.Equal(new float[] { 2, 3, 4, 5, 6, 7, 8, 9, 10 }, hours.Distinct());
@@ -117,6 +118,13 @@ public class VisionTests
         }
         Assert.All(WeatherForecast.GetForecast(4, 20, 54, Heightmap.Biome.Ocean, Vector3.zero),
             w => Assert.Equal(WeatherForecast.WeatherConditionType.Misty, w.weatherConditionType));
+
+        var mountain = new BiomeEnvSetup { m_biome = Heightmap.Biome.Mountain };
+        EnvSetup storm = EnvMan.instance.m_biomes.Single().m_environments.Single(e => e.m_environment == "ThunderStorm").m_env;
+        mountain.m_environments.Add(new EnvEntry { m_environment = storm.m_name, m_env = storm, m_weight = 1f });
+        EnvMan.instance.m_biomes.Add(mountain);
+        Assert.All(WeatherForecast.GetForecast(4, 20, 6, Heightmap.Biome.Mountain, Vector3.zero),
+            w => Assert.Equal(WeatherForecast.WeatherConditionType.Thunderstorm, w.weatherConditionType));
     }
 
     // What the vision shows each frame from day 4, 02:00, for 21 hours: misty until 10:00, clear, then a thunderstorm from 20:00.

@@ -141,7 +141,7 @@ namespace Thoracle
         for (int i = 0; i <= segmentsPerCorner; i++)
         {
           // Tránh lặp đỉnh giữa các góc để giảm vertices thừa
-          if (i == 0 && c > 0) continue;
+          if (i == 0 && c > 0 && cornerCenters[c] == cornerCenters[c - 1]) continue;
 
           float t = (float)i / segmentsPerCorner;
           float angle = Mathf.Lerp(startAngle, endAngle, t);
@@ -508,8 +508,9 @@ namespace Thoracle
       mesh.name = "DioramaPlane";
 
       int vertCount = (xwidth + 1) * (zwidth + 1);
-      Vector3[] vertices = new Vector3[vertCount];
-      Vector2[] uvs = new Vector2[vertCount];
+      int backOffset = renderDoubleSided ? vertCount : 0;
+      Vector3[] vertices = new Vector3[vertCount + backOffset];
+      Vector2[] uvs = new Vector2[vertCount + backOffset];
 
       float xUVFactor = uvFactor / xwidth;
       float zUVFactor = uvFactor / zwidth;
@@ -520,8 +521,8 @@ namespace Thoracle
       {
         for (int z = 0; z <= zwidth; z++)
         {
-          vertices[vertIndex] = new Vector3(x * factor, 0, z * factor);
-          uvs[vertIndex] = new Vector2(x * xUVFactor, z * zUVFactor);
+          vertices[vertIndex] = vertices[vertIndex + backOffset] = new Vector3(x * factor, 0, z * factor);
+          uvs[vertIndex] = uvs[vertIndex + backOffset] = new Vector2(x * xUVFactor, z * zUVFactor);
           ++vertIndex;
         }
       }
@@ -549,12 +550,12 @@ namespace Thoracle
 
           if (renderDoubleSided)
           {
-            triangles[index++] = corner00;
-            triangles[index++] = corner01;
-            triangles[index++] = corner10;
-            triangles[index++] = corner01;
-            triangles[index++] = corner11;
-            triangles[index++] = corner10;
+            triangles[index++] = backOffset + corner00;
+            triangles[index++] = backOffset + corner01;
+            triangles[index++] = backOffset + corner10;
+            triangles[index++] = backOffset + corner01;
+            triangles[index++] = backOffset + corner11;
+            triangles[index++] = backOffset + corner10;
           }
         }
       }
@@ -608,7 +609,6 @@ namespace Thoracle
           else
           {
             u_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
-            u_cutoff = (uv_y + cutoff) / (1.0F + cutoff);
           }
 
           uvs[vertIndex] = new Vector2(uv_x, u_cutoff);
@@ -688,7 +688,6 @@ namespace Thoracle
           else
           {
             u_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
-            u_cutoff = (uv_y + cutoff) / (1.0F + cutoff);
           }
 
           uvs[vertIndex] = new Vector2(uv_x, u_cutoff);

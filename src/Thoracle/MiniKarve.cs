@@ -22,8 +22,6 @@ namespace Thoracle
                 return null;
             }
 
-            ApplyCustomWaterMask(karvePrefab);
-
             GameObject logoDistortionReference = new GameObject(Registry.GetChildName(Registry.ChildObject.ShipPivot));
             logoDistortionReference.transform.SetParent(parent, false);
             logoDistortionReference.transform.localPosition = new Vector3(0, -waterLevel, 0);
@@ -32,6 +30,7 @@ namespace Thoracle
 
             GameObject miniaturKarve = UnityEngine.Object.Instantiate(karvePrefab, logoDistortionReference.transform);
             miniaturKarve.name = Registry.GetChildName(Registry.ChildObject.MiniKarve);
+            ApplyCustomWaterMask(miniaturKarve);
             Transform globalWind = miniaturKarve.transform.Find("GlobalWind");
 
             Ship shipComponent = miniaturKarve.GetComponent<Ship>();
@@ -121,8 +120,8 @@ namespace Thoracle
             }
 
             MeshRenderer meshRenderer = miniaturKarve.GetComponentInChildren<MeshRenderer>(true);
-            meshRenderer.sharedMaterial.renderQueue = Registry.GetRenderQueue(Registry.ChildObject.MiniKarve);
             meshRenderer.material.renderQueue       = Registry.GetRenderQueue(Registry.ChildObject.MiniKarve);
+            meshRenderer.sharedMaterial.renderQueue = Registry.GetRenderQueue(Registry.ChildObject.MiniKarve);
             miniaturKarve.transform.localPosition = new Vector3(0, -0.2f, 0);
             miniaturKarve.transform.localScale    = Vector3.one * 0.05f;
             

@@ -152,7 +152,7 @@ namespace Thoracle
             UnityEngine.Random.InitState((int)((int)time));
             EnvSetup predictedEnv = null;
 
-            BiomeSector biomeSector = new BiomeSector(null, Biome.Ocean);
+            BiomeSector biomeSector = new BiomeSector(null, biome);
             var envMan = HarmonyLib.Traverse.Create(EnvMan.instance);
             var availableEnvironmentsStr = envMan.Method("GetAvailableEnvironments", biomeSector);
             var availableEnvironments = availableEnvironmentsStr.GetValue<List<EnvEntry>>();
