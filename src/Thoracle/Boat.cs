@@ -7,7 +7,7 @@ namespace Thoracle
 {
     internal class Boat: MonoBehaviour
     {
-        private VisionControllerOcean VisionControllerOcean;
+        private VisionControllerOcean visionControllerOcean;
         private GameObject boatObject;
 
         public GameObject m_mastObject;
@@ -42,25 +42,23 @@ namespace Thoracle
 
         public void Initialize(ThoracleMod.IThoracleController controller, Transform parent, float sphereRadius, float waterLevel) 
         {
-            VisionControllerOcean = (VisionControllerOcean)controller;
+            visionControllerOcean = (VisionControllerOcean)controller;
             boatObject = MiniKarve.CreateSafeMiniBoat(parent, sphereRadius, waterLevel);
-            Traverse traverse = Traverse.Create(boatObject);
 
-            var m_speedField = typeof(Ship).GetField("m_speed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             boatTransform = boatObject.transform;
-            Transform transform = TransformUtility.FindRecursive(boatObject.transform, "mast");
-            m_mastObject = transform.gameObject;
+            Transform mastTransform = TransformUtility.FindRecursive(boatObject.transform, "mast");
+            m_mastObject = mastTransform.gameObject;
 
             m_sailCloth = boatObject.GetComponentInChildren<MagicaCloth2.MagicaCloth>();
             m_sailCloth.ResetCloth();
 
-            m_sailBottomTransform = TransformUtility.FindRecursive(transform, "Sail_Bottom");
-            m_sailUnfurledPosition = TransformUtility.FindRecursive(transform, "UnfurledPosition");
-            m_sailFurledPosition = TransformUtility.FindRecursive(transform, "FurledPosition");
-            m_sailMidfurledPosition = TransformUtility.FindRecursive(transform, "MidFurledPosition");
-            m_sailTop = TransformUtility.FindRecursive(transform, "Sail_Top");
-            m_karveSail1 = TransformUtility.FindRecursive(transform, "Karve_Sail");
-            m_sailSkeleton = TransformUtility.FindRecursive(transform, "Karve_Sail_Skeleton");
+            m_sailBottomTransform = TransformUtility.FindRecursive(mastTransform, "Sail_Bottom");
+            m_sailUnfurledPosition = TransformUtility.FindRecursive(mastTransform, "UnfurledPosition");
+            m_sailFurledPosition = TransformUtility.FindRecursive(mastTransform, "FurledPosition");
+            m_sailMidfurledPosition = TransformUtility.FindRecursive(mastTransform, "MidFurledPosition");
+            m_sailTop = TransformUtility.FindRecursive(mastTransform, "Sail_Top");
+            m_karveSail1 = TransformUtility.FindRecursive(mastTransform, "Karve_Sail");
+            m_sailSkeleton = TransformUtility.FindRecursive(mastTransform, "Karve_Sail_Skeleton");
 
             var sailBottomTransform = m_sailBottomTransform.transform;
 
@@ -81,15 +79,13 @@ namespace Thoracle
 
         public void Update()
         {
-            if (VisionControllerOcean == null)
+            if (visionControllerOcean == null)
                 return;
 
-            var weather = VisionControllerOcean.GetWeather();
+            var weather = visionControllerOcean.GetWeather();
 
             if (weather == null)
                 return;
-
-            float windIntensity = weather.InterpolatedWindIntensity;
 
             UpdateShip();
         }
@@ -97,7 +93,7 @@ namespace Thoracle
         private void UpdateShip()
         {
 
-            Weather w = VisionControllerOcean.GetWeather();
+            Weather w = visionControllerOcean.GetWeather();
             Vector3 windDirection = w.InterpolatedWindDirection;
             float windIntensity = w.InterpolatedWindIntensity;
 
@@ -107,7 +103,7 @@ namespace Thoracle
 
 
             windIntensity += (noise * w.InterpolatedWindIntensity) * 0.3f;
-            var boasSpeed = (!stormCondition ? windIntensity : windIntensity * 0.5f);
+            var boatSpeed = (!stormCondition ? windIntensity : windIntensity * 0.5f);
 
             float fixedDeltaTime = Time.fixedDeltaTime;
              UpdateSailSize(w, fixedDeltaTime);
@@ -120,20 +116,17 @@ namespace Thoracle
                 }
 
 
-                var windDir = windDirection;
-
                 var originalMesh = m_sailCloth.GetOriginalMesh();
                 var customMesh = m_sailCloth.GetCustomMesh();
 
-                var m_sailBottomTransform2 = boatObject.transform;
-                Vector3 forceDirection = Vector3.Cross(Vector3.Cross(windDir, m_sailBottomTransform2.up), m_sailBottomTransform2.up);
+                Vector3 forceDirection = Vector3.Cross(Vector3.Cross(windDirection, boatTransform.up), boatTransform.up);
                 Vector3 forceDirection2 = boatObject.transform.InverseTransformDirection(forceDirection);
-                m_sailCloth.AddForce(forceDirection2, (float)boasSpeed, MagicaCloth2.ClothForceMode.VelocityChange);
+                m_sailCloth.AddForce(forceDirection2, boatSpeed, MagicaCloth2.ClothForceMode.VelocityChange);
 
             }
             else
             {
-                AnimateSailManual(w, boasSpeed, fixedDeltaTime);
+                AnimateSailManual(w, boatSpeed, fixedDeltaTime);
             }
         }
 
@@ -166,45 +159,40 @@ namespace Thoracle
             var windDir = weather.InterpolatedWindDirection;
             Vector3 direction = -boatTransform.InverseTransformDirection(windDir.normalized);
 
-            float angle = Mathf.Clamp01(windIntensity);
-            float angle2 = Mathf.Max(20, angle * 100f);
+            float windStrength = Mathf.Clamp01(windIntensity);
+            float sailTilt = Mathf.Max(20, windStrength * 100f);
 
-            float num2 = CalculateAngleToNorth(direction, 0);
-            if (num2 > 180f)
+            float windAngle = CalculateAngleToNorth(direction, 0);
+            if (windAngle > 180f)
             {
-                num2 -= 360f;
+                windAngle -= 360f;
             }
 
-            if (num2 < -60f)
+            if (windAngle < -60f)
             {
-                num2 = -60f;
+                windAngle = -60f;
             }
-            else if (num2 > 60f)
+            else if (windAngle > 60f)
             {
-                num2 = 60f;
-            }
-
-            if (lastAngle > -1000f)
-            {
-                _ = Mathf.Abs(lastAngle - num2);
+                windAngle = 60f;
             }
 
-            float num3 = (0f - num2) * angle * 1.5f;
-            float sign = Mathf.Sign(num3);
+            float sailYaw = -windAngle * windStrength * 1.5f;
+            float sign = Mathf.Sign(sailYaw);
 
-            float num4 = Mathf.Clamp(Mathf.Abs(num2), 0f, 100f) / 5f;
-            num3 = sign * Mathf.Min(Mathf.Abs(num3), 35);
+            float turnSpeed = Mathf.Clamp(Mathf.Abs(windAngle), 0f, 100f) / 5f;
+            sailYaw = sign * Mathf.Min(Mathf.Abs(sailYaw), 35);
             if (weather.InterpolatedWindIntensity > 0.8f)
             {
-                num3 *= 0.5f;
+                sailYaw *= 0.5f;
             }
 
-            Quaternion rotation = Quaternion.Euler(0f, num3, angle2);
-            m_sailBottomTransform.localRotation = Quaternion.RotateTowards(m_sailBottomTransform.localRotation, rotation, 10f * num4 * dt);
-            lastAngle = num2;
+            Quaternion sailRotation = Quaternion.Euler(0f, sailYaw, sailTilt);
+            m_sailBottomTransform.localRotation = Quaternion.RotateTowards(m_sailBottomTransform.localRotation, sailRotation, 10f * turnSpeed * dt);
+            lastAngle = windAngle;
 
-            Quaternion rotation2 = Quaternion.Euler(0f, num2, 0f);
-            m_mastObject.transform.localRotation = Quaternion.RotateTowards(m_mastObject.transform.localRotation, rotation2, num4 * dt);
+            Quaternion mastRotation = Quaternion.Euler(0f, windAngle, 0f);
+            m_mastObject.transform.localRotation = Quaternion.RotateTowards(m_mastObject.transform.localRotation, mastRotation, turnSpeed * dt);
         }
 
         private float CalculateAngleToNorth(Vector3 direction, int offset)
@@ -213,44 +201,36 @@ namespace Thoracle
 
 
      
-            return Mathf.Repeat(Vector3.SignedAngle(localShip.forward, direction, localShip.up) + (float)offset, 360f);
+            return Mathf.Repeat(Vector3.SignedAngle(localShip.forward, direction, localShip.up) + offset, 360f);
         }
 
         private void UpdateSailSize(Weather weather, float dt)
         {
-            var windDir = weather.InterpolatedWindDirection;
-
-
-            var windStrength = weather.InterpolatedWindIntensity;
-
-
-            var speed = m_speed;
-         
             m_speed = (weather.weatherType.Equals(WeatherForecast.WeatherConditionType.Thunderstorm) ? Ship.Speed.Half : Ship.Speed.Full);
 
-            float windLoose = 0;
+            float targetSailPosition = 0;
 
             switch (m_speed)
             {
                 case Ship.Speed.Half:
-                    windLoose = 0.5f;
+                    targetSailPosition = 0.5f;
                     break;
                 case Ship.Speed.Full:
-                    windLoose = 1f;
+                    targetSailPosition = 1f;
                     break;
             }
 
-            m_sailPosition = Mathf.MoveTowards(m_sailPosition, windLoose, dt);
-            bool inPosition = Mathf.Approximately(m_sailPosition, windLoose);
+            m_sailPosition = Mathf.MoveTowards(m_sailPosition, targetSailPosition, dt);
+            bool inPosition = Mathf.Approximately(m_sailPosition, targetSailPosition);
 
-            Vector3 sailFurled = m_sailFurledPosition.position;
-            Vector3 sailFurled2 = m_sailMidfurledPosition.position;
+            Vector3 sailFrom = m_sailFurledPosition.position;
+            Vector3 sailTo = m_sailMidfurledPosition.position;
 
 
             if (m_sailPosition >= 0.5f)
             {
-                sailFurled = m_sailMidfurledPosition.position;
-                sailFurled2 = m_sailUnfurledPosition.position;
+                sailFrom = m_sailMidfurledPosition.position;
+                sailTo = m_sailUnfurledPosition.position;
             }
 
 
@@ -262,7 +242,7 @@ namespace Thoracle
             }
 
             float t = Utils.Frac(Mathf.Clamp(m_sailPosition, 0f, 0.999f) * 2f);
-            m_sailBottomTransform.position = Vector3.Lerp(sailFurled, sailFurled2, t); 
+            m_sailBottomTransform.position = Vector3.Lerp(sailFrom, sailTo, t); 
 
             float blendWeight = m_sailBlendWeightCurve.Evaluate(m_sailPosition);
             m_sailCloth.SerializeData.blendWeight = blendWeight;

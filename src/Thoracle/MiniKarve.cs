@@ -22,25 +22,22 @@ namespace Thoracle
                 return null;
             }
 
-            GameObject logoDistortionReference = new GameObject(Registry.GetChildName(Registry.ChildObject.ShipPivot));
-            logoDistortionReference.transform.SetParent(parent, false);
-            logoDistortionReference.transform.localPosition = new Vector3(0, -waterLevel, 0);
+            GameObject shipPivot = new GameObject(Registry.GetChildName(Registry.ChildObject.ShipPivot));
+            shipPivot.transform.SetParent(parent, false);
+            shipPivot.transform.localPosition = new Vector3(0, -waterLevel, 0);
             bool originalKarveActive = karvePrefab.activeSelf;
             karvePrefab.SetActive(false);
 
-            GameObject miniaturKarve = UnityEngine.Object.Instantiate(karvePrefab, logoDistortionReference.transform);
+            GameObject miniaturKarve = UnityEngine.Object.Instantiate(karvePrefab, shipPivot.transform);
             miniaturKarve.name = Registry.GetChildName(Registry.ChildObject.MiniKarve);
             ApplyCustomWaterMask(miniaturKarve);
             Transform globalWind = miniaturKarve.transform.Find("GlobalWind");
 
             Ship shipComponent = miniaturKarve.GetComponent<Ship>();
 
-            if ((UnityEngine.Object)shipComponent != (UnityEngine.Object)null)
+            if (shipComponent != null)
             {
-                if ((UnityEngine.Object)shipComponent != (UnityEngine.Object)null)
-                {
-                    ((Behaviour)shipComponent).enabled = false;
-                }
+                shipComponent.enabled = false;
 
                 Ship.Speed localShipSpeed = (Ship.Speed)typeof(Ship).GetField("m_speed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shipComponent);
             }
@@ -65,7 +62,7 @@ namespace Thoracle
             foreach (string componentName in shipComponentNames)
             {
                 Component comp = miniaturKarve.GetComponent(componentName);
-                if ((UnityEngine.Object)comp != (UnityEngine.Object)null)
+                if (comp != null)
                 {
                     UnityEngine.Object.DestroyImmediate(comp);
                 }
@@ -80,13 +77,13 @@ namespace Thoracle
             }
 
             Rigidbody rigidbodyComponent = miniaturKarve.GetComponent<Rigidbody>();
-            if ((UnityEngine.Object)rigidbodyComponent != (UnityEngine.Object)null)
+            if (rigidbodyComponent != null)
             {
                 UnityEngine.Object.DestroyImmediate(rigidbodyComponent);
             }
 
             Transform shipModel = miniaturKarve.transform.Find("ship");
-            if ((UnityEngine.Object)shipModel != (UnityEngine.Object)null)
+            if (shipModel != null)
             {
                 foreach (LineRenderer lineRenderer in miniaturKarve.GetComponentsInChildren<LineRenderer>())
                 {
@@ -98,17 +95,17 @@ namespace Thoracle
                 Transform wornVisual = shipModel.Find("visual_worn");
                 Transform brokenVisual = shipModel.Find("visual_broken");
 
-                if ((UnityEngine.Object)newVisual != (UnityEngine.Object)null)
+                if (newVisual != null)
                 {
                     newVisual.gameObject.SetActive(true);
                 }
 
-                if ((UnityEngine.Object)wornVisual != (UnityEngine.Object)null)
+                if (wornVisual != null)
                 {
                     wornVisual.gameObject.SetActive(false);
                 }
 
-                if ((UnityEngine.Object)brokenVisual != (UnityEngine.Object)null)
+                if (brokenVisual != null)
                 {
                     brokenVisual.gameObject.SetActive(false);
                 }
@@ -146,7 +143,7 @@ namespace Thoracle
                 particleSystem.Clear();
             }
 
-            return logoDistortionReference;
+            return shipPivot;
         }
 
         private static void ApplyCustomWaterMask(GameObject miniaturKarve)

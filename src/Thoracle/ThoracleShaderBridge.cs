@@ -75,12 +75,12 @@ public static partial class ThoracleShaderBridge
         {
             byte[] raw = Convert.FromBase64String(base64);
             AssetBundle assetBundle = AssetBundle.LoadFromMemory(raw);
-            if ((UnityEngine.Object)assetBundle != (UnityEngine.Object)null)
+            if (assetBundle != null)
             {
                 string[] allAssetNames = assetBundle.GetAllAssetNames();
-                Shader val = assetBundle.LoadAsset<Shader>(shaderName);
+                Shader shader = assetBundle.LoadAsset<Shader>(shaderName);
                 assetBundle.Unload(false);
-                return val;
+                return shader;
             }
 
             DebugLogs(shaderName, Array.Empty<string>(), false);
@@ -88,7 +88,7 @@ public static partial class ThoracleShaderBridge
         }
         catch (Exception ex)
         {
-            Debug.LogError((object)(" Fehler beim Laden des Shaders '" + shaderName + "': " + ex.Message));
+            Debug.LogError(" Fehler beim Laden des Shaders '" + shaderName + "': " + ex.Message);
             return null;
         }
     }
@@ -96,19 +96,19 @@ public static partial class ThoracleShaderBridge
     private static void DebugLogs(string shaderName, string[] allAssetNames, bool found)
     {
         if (shaderName == null || allAssetNames == null) return;
-        Debug.Log((object)("Thoracle --- Inhalt des AssetBundles für " + shaderName + " ---"));
+        Debug.Log("Thoracle --- Inhalt des AssetBundles für " + shaderName + " ---");
         foreach (string item in allAssetNames)
         {
-            Debug.Log((object)("    Gefundenes Asset: '" + item + "'"));
+            Debug.Log("    Gefundenes Asset: '" + item + "'");
         }
 
         if (found)
         {
-            Debug.Log((object)("Shader mit Namen " + shaderName + " erfolgreich geladen."));
+            Debug.Log("Shader mit Namen " + shaderName + " erfolgreich geladen.");
         }
         else
         {
-            Debug.Log((object)("Shader mit Namen " + shaderName + " nicht gefunden!!"));
+            Debug.Log("Shader mit Namen " + shaderName + " nicht gefunden!!");
         }
     }
 }
