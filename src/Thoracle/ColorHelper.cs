@@ -39,11 +39,11 @@ namespace Thoracle
             EnvSetup setup = weather.InterpolatedSetup;
 
 
-            float m_sunGridColorTransitionMorning;
-            float m_sunGridColorTransitionDay;
-            float m_sunGridColorTransitionEvening;
-            float m_sunGridColorTransitionNight;
-            GetTimeWeights(currentDayFraction, out m_sunGridColorTransitionMorning, out m_sunGridColorTransitionDay, out m_sunGridColorTransitionEvening, out m_sunGridColorTransitionNight);
+            float morningWeight;
+            float dayWeight;
+            float eveningWeight;
+            float nightWeight;
+            GetTimeWeights(currentDayFraction, out morningWeight, out dayWeight, out eveningWeight, out nightWeight);
 
 
             ValheimColors returnColors = new ValheimColors();
@@ -52,108 +52,103 @@ namespace Thoracle
             returnColors.stormFactor = Mathf.Clamp01((returnColors.rainBlend - 0.7f) * 3.3f);
 
 
-            float Exposure = (m_sunGridColorTransitionNight + 0.5f * m_sunGridColorTransitionMorning + 0.5f * m_sunGridColorTransitionEvening) * 2.5f;
+            float exposure = (nightWeight + 0.5f * morningWeight + 0.5f * eveningWeight) * 2.5f;
 
 
             /* Horizont colors per state */
-            Color cc03 = setup.m_fogColorDay * m_sunGridColorTransitionDay +
-                setup.m_fogColorMorning * m_sunGridColorTransitionMorning +
-                setup.m_fogColorEvening * m_sunGridColorTransitionEvening +
-                setup.m_fogColorNight * m_sunGridColorTransitionNight;
+            Color horizonColor = setup.m_fogColorDay * dayWeight +
+                setup.m_fogColorMorning * morningWeight +
+                setup.m_fogColorEvening * eveningWeight +
+                setup.m_fogColorNight * nightWeight;
             /* Zenit colors per state */
-            Color cc = Color.Lerp(setup.m_fogColorDay * 0.7f, setup.m_fogColorSunDay, 0.3f) * m_sunGridColorTransitionDay +
-                setup.m_fogColorSunMorning * m_sunGridColorTransitionMorning +
-                setup.m_fogColorSunEvening * m_sunGridColorTransitionEvening +
-                setup.m_fogColorSunNight * m_sunGridColorTransitionNight;
+            Color zenithColor = Color.Lerp(setup.m_fogColorDay * 0.7f, setup.m_fogColorSunDay, 0.3f) * dayWeight +
+                setup.m_fogColorSunMorning * morningWeight +
+                setup.m_fogColorSunEvening * eveningWeight +
+                setup.m_fogColorSunNight * nightWeight;
 
 
             /* Sun colors per state */
-            Color cc9 = setup.m_sunColorDay * m_sunGridColorTransitionDay +
-                setup.m_sunColorMorning * m_sunGridColorTransitionMorning +
-                setup.m_sunColorEvening * m_sunGridColorTransitionEvening +
-                setup.m_sunColorNight * m_sunGridColorTransitionNight;
+            Color sunColor = setup.m_sunColorDay * dayWeight +
+                setup.m_sunColorMorning * morningWeight +
+                setup.m_sunColorEvening * eveningWeight +
+                setup.m_sunColorNight * nightWeight;
 
 
 
 
-            Color cc08 = setup.m_fogColorDay * m_sunGridColorTransitionDay + setup.m_fogColorMorning * m_sunGridColorTransitionMorning + setup.m_fogColorEvening * m_sunGridColorTransitionEvening + setup.m_fogColorNight * m_sunGridColorTransitionNight;
 
 
 
-            if (m_sunGridColorTransitionDay > 0f)
+            if (dayWeight > 0f)
             {
 
 
-                float num5 = Mathf.Min(cc.g, cc.b * 0.85f);
-                float num6 = Mathf.Max(cc.b, 0.6f);
-                Color b2 = new Color(cc.r * 0.9f, num5, num6, cc.a);
-                cc = Color.Lerp(cc, b2, m_sunGridColorTransitionDay * 1.5f);
+                float green = Mathf.Min(zenithColor.g, zenithColor.b * 0.85f);
+                float blue = Mathf.Max(zenithColor.b, 0.6f);
+                Color dayZenithTint = new Color(zenithColor.r * 0.9f, green, blue, zenithColor.a);
+                zenithColor = Color.Lerp(zenithColor, dayZenithTint, dayWeight * 1.5f);
             }
 
 
 
             if (returnColors.rainBlend > 0)
             {
-                cc = ShiftSaturation(cc, 1f - weather.ClearToRain * 0.7f);
+                zenithColor = ShiftSaturation(zenithColor, 1f - weather.ClearToRain * 0.7f);
             }
 
             if (weather.ClearToFog > 0)
             {
-                cc = ShiftSaturation(cc, 1f - weather.ClearToFog * 0.7f);
+                zenithColor = ShiftSaturation(zenithColor, 1f - weather.ClearToFog * 0.7f);
             }
 
-            float mereningEvening = m_sunGridColorTransitionMorning + m_sunGridColorTransitionEvening;
+            float morningEveningWeight = morningWeight + eveningWeight;
 
-            if (mereningEvening > 0f)
+            if (morningEveningWeight > 0f)
             {
-                Color b = new Color(0.95f, 0.45f, 0.1f, 1f);
+                Color sunsetOrange = new Color(0.95f, 0.45f, 0.1f, 1f);
 
-                Color a = cc03;
+                Color warmHorizon = horizonColor;
 
-                a.r = Mathf.Max(a.r, 0.55f);
-                a.g = Mathf.Max(a.g, 0.35f);
-                a.b *= 0.6f;
+                warmHorizon.r = Mathf.Max(warmHorizon.r, 0.55f);
+                warmHorizon.g = Mathf.Max(warmHorizon.g, 0.35f);
+                warmHorizon.b *= 0.6f;
 
-                a = Color.Lerp(a, b, 0.3f);
+                warmHorizon = Color.Lerp(warmHorizon, sunsetOrange, 0.3f);
 
-                cc03 = Color.Lerp(cc03, a, mereningEvening * 0.8f);
-                cc03 = ShiftSaturation(cc03, 1f - weather.ClearToFog * 0.4f);
+                horizonColor = Color.Lerp(horizonColor, warmHorizon, morningEveningWeight * 0.8f);
+                horizonColor = ShiftSaturation(horizonColor, 1f - weather.ClearToFog * 0.4f);
 
             }
 
-            float Money2 = m_sunGridColorTransitionDay + m_sunGridColorTransitionMorning * 0.5f + m_sunGridColorTransitionEvening * 0.5f;
-            float Money3 = m_sunGridColorTransitionNight + m_sunGridColorTransitionMorning * 0.5f + m_sunGridColorTransitionEvening * 0.5f;
+            float dayLightWeight = dayWeight + morningWeight * 0.5f + eveningWeight * 0.5f;
+            float nightLightWeight = nightWeight + morningWeight * 0.5f + eveningWeight * 0.5f;
 
-            float value5 = setup.m_lightIntensityDay * Money2 + setup.m_lightIntensityNight * Money3;
-            float intensity = setup.m_lightIntensityDay * Money2 + setup.m_lightIntensityNight * Money3;
+            float intensity = setup.m_lightIntensityDay * dayLightWeight + setup.m_lightIntensityNight * nightLightWeight;
 
 
-            float Money97 = Mathf.Clamp(value5, 0.15f, 1);
-            float Money98 = Mathf.Clamp(intensity, 0.15f, 1);
+            float brightness = Mathf.Clamp(intensity, 0.15f, 1);
 
-            Color value9;
-            Color value10;
-            value9 = cc * Money97;
-            value10 = cc03 * Money98;
+            Color finalZenithColor = zenithColor * brightness;
+            Color finalHorizonColor = horizonColor * brightness;
 
 
 
-            returnColors.ZenithColor = value9;
-            returnColors.HorizonColor = value10;
+            returnColors.ZenithColor = finalZenithColor;
+            returnColors.HorizonColor = finalHorizonColor;
 
-            returnColors.CloudZenithColor = ShiftSaturation(ShiftValue(value9, 1.4f), 0.4f);
-            returnColors.CloudHorizonColor = ShiftSaturation( ShiftValue(value10,1.4f), 0.8f);
+            returnColors.CloudZenithColor = ShiftSaturation(ShiftValue(finalZenithColor, 1.4f), 0.4f);
+            returnColors.CloudHorizonColor = ShiftSaturation( ShiftValue(finalHorizonColor,1.4f), 0.8f);
 
-            returnColors.SunColor = cc9;
-            returnColors.Exposure = Exposure;
-            returnColors.rainDropColor = GetRainColor(setup, m_sunGridColorTransitionMorning, m_sunGridColorTransitionDay, m_sunGridColorTransitionEvening, m_sunGridColorTransitionNight);
-            returnColors.windStreakColor = GetWindStreakColor(setup, m_sunGridColorTransitionMorning, m_sunGridColorTransitionDay, m_sunGridColorTransitionEvening, m_sunGridColorTransitionNight);
+            returnColors.SunColor = sunColor;
+            returnColors.Exposure = exposure;
+            returnColors.rainDropColor = GetRainColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
+            returnColors.windStreakColor = GetWindStreakColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
             returnColors.windStreakColor = returnColors.SunColor;
-            returnColors.windStreakColor = GetWindColor(setup, m_sunGridColorTransitionMorning, m_sunGridColorTransitionDay, m_sunGridColorTransitionEvening, m_sunGridColorTransitionNight);
+            returnColors.windStreakColor = GetWindColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
 
-            returnColors.fogColor = GetFogColor(setup, m_sunGridColorTransitionMorning, m_sunGridColorTransitionDay, m_sunGridColorTransitionEvening, m_sunGridColorTransitionNight);
+            returnColors.fogColor = GetFogColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
 
-            returnColors.lightIntensity += 2f + (m_sunGridColorTransitionMorning + 2f * m_sunGridColorTransitionDay + m_sunGridColorTransitionEvening) * returnColors.SunColor.grayscale;
+            returnColors.lightIntensity += 2f + (morningWeight + 2f * dayWeight + eveningWeight) * returnColors.SunColor.grayscale;
 
             return returnColors;
         }
@@ -203,11 +198,11 @@ namespace Thoracle
 
         static Color GetRainColor(EnvSetup setup, float morningWeight, float dayWeight, float eveningWeight, float  nightWeight)
         {
-            Color skyboxColor = GetFogColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
+            Color fogColor = GetFogColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
 
             float threshold = 0.6f;
 
-            Color.RGBToHSV(skyboxColor, out float h, out float s, out float v);
+            Color.RGBToHSV(fogColor, out float h, out float s, out float v);
 
             if (v < threshold)
             {
@@ -215,22 +210,16 @@ namespace Thoracle
                 v = threshold;
                 s *= 0.5f;
 
-                skyboxColor = Color.HSVToRGB(h, s, v);
+                fogColor = Color.HSVToRGB(h, s, v);
             }
 
-            skyboxColor.a = 0.6f;
+            fogColor.a = 0.6f;
 
-            return skyboxColor;
+            return fogColor;
         }
 
         static Color GetWindStreakColor(EnvSetup setup, float morningWeight, float dayWeight, float eveningWeight, float nightWeight)
         { 
-            Color skyboxColor = GetFogColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight);
-
-            var white = UnityEngine.Color.yellow;
-
-            var mixedColor = MixColor(skyboxColor, white, 0.2f);
-
             return ShiftSaturation(GetWindColor(setup, morningWeight, dayWeight, eveningWeight, nightWeight), 0.7f);
         }
 
@@ -249,11 +238,8 @@ namespace Thoracle
         public static Color GetWindColor(EnvSetup setup, float morningWeight, float dayWeight, float eveningWeight, float nightWeight)
         {
 
-            Color nightColor = Color.white;
-            Color skyboxColor = Color.white;
-
-            nightColor = setup.m_sunColorDay;
-            skyboxColor = setup.m_sunColorNight;
+            Color dayColor = setup.m_sunColorDay;
+            Color windColor = setup.m_sunColorNight;
 
             
 
@@ -263,87 +249,79 @@ namespace Thoracle
 
                 if (dayWeight > 0)
                 {
-                    skyboxColor = Color.Lerp(skyboxColor, nightColor, 0.5f + 0.5f * dayWeight);
+                    windColor = Color.Lerp(windColor, dayColor, 0.5f + 0.5f * dayWeight);
                 }
                 else
                 {
-                    skyboxColor = Color.Lerp(skyboxColor, nightColor, 0.5f - 0.5f * nightWeight);
+                    windColor = Color.Lerp(windColor, dayColor, 0.5f - 0.5f * nightWeight);
                 }
             }
             else if (eveningWeight > 0f)
             {
                 if (dayWeight > 0)
                 {
-                    skyboxColor = Color.Lerp(skyboxColor, nightColor, 0.5f + 0.5f * dayWeight);
+                    windColor = Color.Lerp(windColor, dayColor, 0.5f + 0.5f * dayWeight);
                 }
                 else
                 {
-                    skyboxColor = Color.Lerp(skyboxColor, nightColor, 0.5f - 0.5f * nightWeight);
+                    windColor = Color.Lerp(windColor, dayColor, 0.5f - 0.5f * nightWeight);
                 }
             }
             else
             {
                 if (dayWeight > 0f)
                 {
-                    skyboxColor = nightColor;
-                }
-                else
-                {
-                    skyboxColor = skyboxColor;
+                    windColor = dayColor;
                 }
             }
-            return ShiftValue(ShiftSaturation(skyboxColor,0.5f),0.7f);
+            return ShiftValue(ShiftSaturation(windColor,0.5f),0.7f);
         }
 
         static Color GetFogColor(EnvSetup setup, float morningWeight, float dayWeight, float eveningWeight, float nightWeight)
         {
             
 
-            var dayColor = setup.m_fogColorDay;
-            var morningColor = setup.m_fogColorMorning;
-            var eveningColor = setup.m_fogColorEvening;
+            Color baseColor = Color.white;
+            Color transitionColor = Color.white;
 
-            Color nightColor = Color.white;
-            Color skyboxColor = Color.white;
-
-            float weight1 = -1;
-            float weight2 = -1;
+            float baseWeight = -1;
+            float transitionWeight = -1;
 
             if (dayWeight > 0f)
             {
-                nightColor = setup.m_fogColorDay;
-                weight1 = dayWeight;
+                baseColor = setup.m_fogColorDay;
+                baseWeight = dayWeight;
                 if (morningWeight > 0f)
                 {
-                    weight2 = morningWeight;
-                    skyboxColor = setup.m_fogColorMorning;
+                    transitionWeight = morningWeight;
+                    transitionColor = setup.m_fogColorMorning;
                 }
                 else  if (eveningWeight > 0f)
                 {
-                    weight2 = eveningWeight;
-                    skyboxColor = setup.m_fogColorEvening;
+                    transitionWeight = eveningWeight;
+                    transitionColor = setup.m_fogColorEvening;
                 }
             }
             else
             {
-                nightColor = setup.m_fogColorNight;
-                weight1 = nightWeight;
+                baseColor = setup.m_fogColorNight;
+                baseWeight = nightWeight;
                 if (morningWeight > 0f)
                 {
-                    weight2 = morningWeight;
-                    skyboxColor = setup.m_fogColorMorning;
+                    transitionWeight = morningWeight;
+                    transitionColor = setup.m_fogColorMorning;
                 }
                 else  if (eveningWeight > 0f)
                 {
-                    weight2 = eveningWeight;
-                    skyboxColor = setup.m_fogColorEvening;
+                    transitionWeight = eveningWeight;
+                    transitionColor = setup.m_fogColorEvening;
                 }
             }
 
-            var mixedColor = nightColor;
-            if (weight2 > 0f)
+            var mixedColor = baseColor;
+            if (transitionWeight > 0f)
             {
-                mixedColor = Color.Lerp(skyboxColor, nightColor, weight1);
+                mixedColor = Color.Lerp(transitionColor, baseColor, baseWeight);
             }
             return mixedColor;
 
