@@ -78,9 +78,7 @@ namespace Thoracle
 
         public static Material GetBlackMarble()
         {
-            var blackMarbleMaterial = GetMaterialByName("blackmarble_item");
-
-            return blackMarbleMaterial;
+            return GetMaterialByName("blackmarble_item");
         }
 
         public static Material GetStaffShieldShardMaterial()
@@ -153,23 +151,23 @@ namespace Thoracle
                 Debug.LogWarning("_NormalTex wurde auf dem Valheim-Material ForceField nicht gefunden!");
             }
 
-            Material methodMaterial = new Material(vertexNormalsShader);
-            methodMaterial.SetTexture("_NormalTex", normalTexture);
-            methodMaterial.SetFloat("_RefractionIntensity", 0.0005f);
-            methodMaterial.SetFloat("_Metallic", 0.05f);
+            Material forceFieldMaterial = new Material(vertexNormalsShader);
+            forceFieldMaterial.SetTexture("_NormalTex", normalTexture);
+            forceFieldMaterial.SetFloat("_RefractionIntensity", 0.0005f);
+            forceFieldMaterial.SetFloat("_Metallic", 0.05f);
 
-            methodMaterial.SetFloat("_Metallic", 0.5f);
-            methodMaterial.SetFloat("_Glossiness", 0.8f);
-            methodMaterial.SetFloat("_NormalScale", 5f);
-            methodMaterial.SetFloat("_WaveVel", -12f);
+            forceFieldMaterial.SetFloat("_Metallic", 0.5f);
+            forceFieldMaterial.SetFloat("_Glossiness", 0.8f);
+            forceFieldMaterial.SetFloat("_NormalScale", 5f);
+            forceFieldMaterial.SetFloat("_WaveVel", -12f);
 
             // Your custom parameters
-            methodMaterial.SetColor("_ThorColor", new Color(0.02f, 0.05f, 0.15f, 0.15f));
-            methodMaterial.SetColor("_ThorFresnelColor", new Color(0.04f, 0.2f, 0.2f, 0.15f));
-            methodMaterial.SetFloat("_FresnelPower", 3f);
-            methodMaterial.SetFloat("_FresnelIntensity", 0.6f);
+            forceFieldMaterial.SetColor("_ThorColor", new Color(0.02f, 0.05f, 0.15f, 0.15f));
+            forceFieldMaterial.SetColor("_ThorFresnelColor", new Color(0.04f, 0.2f, 0.2f, 0.15f));
+            forceFieldMaterial.SetFloat("_FresnelPower", 3f);
+            forceFieldMaterial.SetFloat("_FresnelIntensity", 0.6f);
 
-            return methodMaterial;
+            return forceFieldMaterial;
         }
 
         public static Material GetCrystalGlassMaterial()

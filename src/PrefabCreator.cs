@@ -6,25 +6,24 @@ using UnityEngine;
 namespace Thoracle {
   public static class PrefabCreator {
     private static readonly object _lock = new object();
-    private static string tempSolution_prefabName = "piece_thoracle";
-    private static string tempSolution_locationName = "Eikthyrnir";
+    private static string prefabName = "piece_thoracle";
+    private static string locationName = "Eikthyrnir";
     public static Dictionary<string, GameObject> extractedObjects = new Dictionary<string, GameObject>();
     public static string GetPrefabName() {
-      return ThoracleMod.MOD_NAME + tempSolution_prefabName;
+      return ThoracleMod.MOD_NAME + prefabName;
     }
 
-    public static void ExtractObjects(ZoneSystem __instance) {
+    public static void ExtractObjects(ZoneSystem zoneSystem) {
       string name = GetPrefabName();
 
       if (ZNetScene.instance?.GetPrefab(name) != null) {
         return;
       }
 
-      var location = __instance.m_locations.Find(l => l.m_prefabName == tempSolution_locationName);
+      var location = zoneSystem.m_locations.Find(l => l.m_prefabName == locationName);
       if (location != null && !extractedObjects.ContainsKey(name)) {
         location.m_prefab.LoadAsync();
         location.m_prefab.WaitForLoadToComplete();
-        var prefab = location.m_prefab;
         OfferingBowl offeringBowl = location.m_prefab.Asset.GetComponentInChildren<OfferingBowl>();
         if (offeringBowl != null) {
           Material cloneMaterial = null;
@@ -42,8 +41,8 @@ namespace Thoracle {
 
     private static void CreateThoracleFromBase(GameObject visualSource, string name, Material material) {
       // 1. WIR ERSTELLEN DIE "SEELE" AUS DER KISTE
-      GameObject woodChestInstance = ZNetScene.instance.GetPrefab("piece_table");
-      if (woodChestInstance == null) {
+      GameObject workbenchPrefab = ZNetScene.instance.GetPrefab("piece_table");
+      if (workbenchPrefab == null) {
         return;
       }
 
@@ -51,13 +50,13 @@ namespace Thoracle {
       GameObject container = new GameObject(name + "_Prefab");
       container.SetActive(false);
       Object.DontDestroyOnLoad(container);
-      GameObject logicInstance = Object.Instantiate(woodChestInstance, container.transform);
+      GameObject logicInstance = Object.Instantiate(workbenchPrefab, container.transform);
       logicInstance.name = name; // "prefabName" in Valheim ist oft der Name
       Object.DontDestroyOnLoad(logicInstance);
 
       // Die Kiste selbst soll unsichtbar sein, aber ihre Buttons behalten!
-      foreach (var channelRenderer in logicInstance.GetComponentsInChildren<Renderer>(true)) {
-        channelRenderer.enabled = false;
+      foreach (var renderer in logicInstance.GetComponentsInChildren<Renderer>(true)) {
+        renderer.enabled = false;
       }
 
       // 3. HIER WERDEN UNSERE VISUELLSTEN TEILE HINZUGEFÜGT
