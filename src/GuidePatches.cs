@@ -29,7 +29,6 @@ namespace Thoracle {
       Debug.Log($"Patch AddKnownPiece");
       FieldInfo knownTextsField = typeof(Player).GetField("m_knownTexts", BindingFlags.NonPublic | BindingFlags.Instance);
       if (knownTextsField != null) {
-        Dictionary<string, string> texts = (Dictionary<string, string>)knownTextsField.GetValue(__instance);
         string tutorialKey = "thoracle_guide"; // Stelle sicher, dass der Key exakt stimmt!
         Player.m_localPlayer.ShowTutorial(tutorialKey, false);
       }
@@ -42,7 +41,6 @@ namespace Thoracle {
       Debug.Log($"Patch AddKnownRecipe");
       FieldInfo knownTextsField = typeof(Player).GetField("m_knownTexts", BindingFlags.NonPublic | BindingFlags.Instance);
       if (knownTextsField != null) {
-        Dictionary<string, string> texts = (Dictionary<string, string>)knownTextsField.GetValue(__instance);
         string tutorialKey = "thoracle_guide"; // Stelle sicher, dass der Key exakt stimmt!
         Debug.Log($"Show tutorial {tutorialKey}");
         Player.m_localPlayer.ShowTutorial(tutorialKey, false);

@@ -98,7 +98,7 @@ namespace Thoracle
 
         private bool m_isBeingDestroyed = false;
 
-        private bool addedIsBeingDestroy = false;
+        private bool addedOnDestroyed = false;
 
         void Awake()
         {
@@ -120,9 +120,9 @@ namespace Thoracle
 
         private void Start()
         {
-            if(m_wearNTear != null && !addedIsBeingDestroy){
+            if(m_wearNTear != null && !addedOnDestroyed){
                 m_wearNTear.m_onDestroyed += OnPieceDestroyed;
-                addedIsBeingDestroy = true;
+                addedOnDestroyed = true;
             }
             ResetColor("Start");
             if (controller != null && !controller.IsVisionActive())
@@ -136,9 +136,9 @@ namespace Thoracle
             m_wearNTear = GetComponent<WearNTear>();
             if (m_wearNTear != null)
             {
-                if(!addedIsBeingDestroy){
+                if(!addedOnDestroyed){
                     m_wearNTear.m_onDestroyed += OnPieceDestroyed;
-                    addedIsBeingDestroy = true;
+                    addedOnDestroyed = true;
                 }
                 ReadValue("m_renderers", m_wearNTear, out var m_renderers);
                 if (m_renderers != null)
@@ -289,10 +289,10 @@ namespace Thoracle
             if (prefab == null) return null;
 
             InitAttachPoints();
-            Transform points = m_attachPoints[hookIndex];
-            if (points == null) return null;
+            Transform attachPoint = m_attachPoints[hookIndex];
+            if (attachPoint == null) return null;
 
-            GameObject visualObj = InstantiateInactivated(prefab, points);
+            GameObject visualObj = InstantiateInactivated(prefab, attachPoint);
             if (visualObj == null) return null;
 
             visualObj.name = "Visual_" + itemName;
@@ -326,7 +326,7 @@ namespace Thoracle
                 visualObj.transform.localPosition = posOffset;
                 if (FishOffsetsDeltaByQuality.TryGetValue(itemName, out var posOffsetDeltaByQuality))
                 {
-                    visualObj.transform.localPosition += ((float)(quality - 1)) * posOffsetDeltaByQuality;
+                    visualObj.transform.localPosition += (quality - 1) * posOffsetDeltaByQuality;
                 }
 
             }
@@ -436,9 +436,9 @@ namespace Thoracle
             if (inventory.HaveEmptySlot()) {return true;}
             if(itemData.m_shared.m_maxStackSize > 1)
             {
-                foreach(ItemDrop.ItemData itemData2 in inventory.GetAllItems())
+                foreach(ItemDrop.ItemData stackItem in inventory.GetAllItems())
                 {
-                    if (itemData2.m_shared.m_name == itemData.m_shared.m_name && itemData2.m_quality == quality && itemData2.m_stack < itemData2.m_shared.m_maxStackSize)
+                    if (stackItem.m_shared.m_name == itemData.m_shared.m_name && stackItem.m_quality == quality && stackItem.m_stack < stackItem.m_shared.m_maxStackSize)
                     {
                         return true;
                     }
@@ -600,11 +600,9 @@ namespace Thoracle
         // Builds a list of fish animation data entries and ensures preview visuals exist.
         private List<FishAnimData> GetAnimateList()
         {
-            int aux = 0;
             List<FishAnimData> animDataList = new List<FishAnimData>();
             for (int i = 0; i < 9; i++)
             {
-                aux++;
                 string itemName = GetAttachedItem(i, "SacrificeSequence");
                 int quality = GetAttachedQuality(i, "SacrificeSequence");
                 if (!string.IsNullOrEmpty(itemName))

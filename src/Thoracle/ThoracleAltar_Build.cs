@@ -36,9 +36,9 @@ namespace Thoracle
             }
                 return pieceThoracle;
         }
-        private static GameObject GetLocationAsset(ZoneSystem __instance, string locationName)
+        private static GameObject GetLocationAsset(ZoneSystem zoneSystem, string locationName)
         {
-            ZoneLocation goal = __instance.m_locations.Find(
+            ZoneLocation goal = zoneSystem.m_locations.Find(
                delegate (ZoneLocation l)
                {
                    return l.m_prefabName == locationName;
@@ -152,11 +152,11 @@ namespace Thoracle
             float woodPoleCentralThickness =  woodPowerCentralBeamSectionWidth ;
 
             Vector3 scale = AdaptWoodPoleLog(Vector3.one* localScale.y, 1.0f, 1.0f- woodPoleCentralThickness);
-            GameObject leftSideCentralWoodPoleLog = Instantiate(woodPoleLog, parent, localPosition- woodPoleCentralThickness*0.5f*Vector3.up, scale);
-            leftSideCentralWoodPoleLog.name = name + "LowerBackPole";
+            GameObject lowerBackPole = Instantiate(woodPoleLog, parent, localPosition- woodPoleCentralThickness*0.5f*Vector3.up, scale);
+            lowerBackPole.name = name + "LowerBackPole";
 
-            GameObject rightSideCentralWoodPoleLog =Instantiate(woodPoleLog, parent, localPosition +(2.0f- 2.5f * woodPoleCentralThickness) *Vector3.up,  scale);
-            rightSideCentralWoodPoleLog.name = name + "UpperBackPole";
+            GameObject upperBackPole =Instantiate(woodPoleLog, parent, localPosition +(2.0f- 2.5f * woodPoleCentralThickness) *Vector3.up,  scale);
+            upperBackPole.name = name + "UpperBackPole";
 
             float woodPoleBackBeamWidth = 0.25f;
             float estimatedCircleRadius = 0.1f;
@@ -383,17 +383,17 @@ namespace Thoracle
 
         private GameObject CreateHoop(float radius, float width, float thickness, int segments, int bumps, float bumpHeight)
         {
-            GameObject hook = new GameObject("hoop");
-            MeshFilter meshFilter = hook.AddComponent<MeshFilter>();
-            MeshRenderer meshRenderer = hook.AddComponent<MeshRenderer>();
+            GameObject hoop = new GameObject("hoop");
+            MeshFilter meshFilter = hoop.AddComponent<MeshFilter>();
+            MeshRenderer meshRenderer = hoop.AddComponent<MeshRenderer>();
             Material material = MaterialCreator.GetMaterialByName(corewood);
 
             meshRenderer.sharedMaterial = material;
-            Mesh hookMesh = MeshCreator.CreateHoopMesh(radius, width, thickness, segments);
-            hookMesh = MeshCreator.CreateSerpentMesh(radius, width, thickness, segments, bumps, bumpHeight);
-            meshFilter.mesh = hookMesh;
+            Mesh hoopMesh = MeshCreator.CreateHoopMesh(radius, width, thickness, segments);
+            hoopMesh = MeshCreator.CreateSerpentMesh(radius, width, thickness, segments, bumps, bumpHeight);
+            meshFilter.mesh = hoopMesh;
 
-            return hook;
+            return hoop;
         }
         private static GameObject CreateCopiedObject(GameObject prefab, string targetName, Material targetMaterial) {
             if (prefab != null)
@@ -445,8 +445,7 @@ namespace Thoracle
                 offeringStand.transform.localRotation = localRotation * rotation;
 
 
-                Vector3 offset = Vector3.zero;
-                GameObject offeringStandAttachable = Instantiate(offeringStandTemplate, offeringStand.transform, offset, scale);
+                GameObject offeringStandAttachable = Instantiate(offeringStandTemplate, offeringStand.transform, Vector3.zero, scale);
                 offeringStandAttachable.transform.localPosition = Vector3.zero;
                 offeringStandAttachable.transform.localRotation =localRotation; 
 
