@@ -76,9 +76,9 @@ namespace Thoracle{
             // Setup ambient loop sound
             if (this.m_ambientLoopSource == null)
             {
-                var ambientSound01 = new GameObject("ambient_loop");
-                ambientSound01.transform.SetParent(mainObject.transform);
-                this.m_ambientLoopSource = ambientSound01.AddComponent<AudioSource>();
+                var ambientSound = new GameObject("ambient_loop");
+                ambientSound.transform.SetParent(mainObject.transform);
+                this.m_ambientLoopSource = ambientSound.AddComponent<AudioSource>();
                 this.m_ambientLoopSource.loop = true;
                 this.m_ambientLoopSource.spatialBlend = 0.0f;
                 this.m_ambientLoopSource.outputAudioMixerGroup = AudioMan.instance.m_ambientMixer;
@@ -150,19 +150,19 @@ namespace Thoracle{
             {
                 foreach (var sound in currentEffects)
                 {   
-                    float nextPlayTime = -1f;
+                    float playHours = -1f;
                     if(sound.IsConditionMet(weather, weather.GetCurrentDayFraction())) 
                     {                           
-                        nextPlayTime = sound.GetPlayTime(weather, dayFraction);
+                        playHours = sound.GetPlayTime(weather, dayFraction);
                         sound.isPlaying = true;
 
                         if(sound.m_loop) 
                         {
-                            StartCoroutine(PlayLoopedSoundEffect(sound, nextPlayTime * ThoracleMod.getHourLength()));
+                            StartCoroutine(PlayLoopedSoundEffect(sound, playHours * ThoracleMod.getHourLength()));
                         }
                         else 
                         {
-                            StartCoroutine(PlayAccentLoop(sound, nextPlayTime * ThoracleMod.getHourLength()));
+                            StartCoroutine(PlayAccentLoop(sound, playHours * ThoracleMod.getHourLength()));
                         }
                     }
                 }  
@@ -173,9 +173,9 @@ namespace Thoracle{
             if (sound == null || sound.target == null ) yield break;
 
             float elapsedTime = 0f;
-            Vector3 pos1 = sound.target.position;            
+            Vector3 spawnPosition = sound.target.position;            
             while(elapsedTime < phaseDuration) {
-                GameObject obj = GameObject.Instantiate(sound.prefab, pos1, Quaternion.identity, sound.target.transform);
+                GameObject obj = GameObject.Instantiate(sound.prefab, spawnPosition, Quaternion.identity, sound.target.transform);
                 TimedDestruction timed = obj.GetComponent<TimedDestruction>();
                 if (timed != null) Destroy(timed);   
                 
@@ -189,10 +189,10 @@ namespace Thoracle{
                     zSFX.m_maxVol = sound.m_maxVol;
                     zSFX.Play();
                     
-                    AudioSource obj1 = obj.GetComponentInChildren<AudioSource>();
-                    if(obj1 != null && obj1.clip != null) 
+                    AudioSource audioSource = obj.GetComponentInChildren<AudioSource>();
+                    if(audioSource != null && audioSource.clip != null) 
                     {
-                        waitTime = obj1.clip.length;
+                        waitTime = audioSource.clip.length;
                     }
                 }                
                 StartCoroutine(DestroyDelayed(obj, waitTime + 0.5f));
@@ -379,12 +379,11 @@ namespace Thoracle{
 
             foreach (var asset in Resources.FindObjectsOfTypeAll<GameObject>()) {
                 if (asset != null) {
-                    GameObject prefabAsset = asset;
                     if(asset.name.Equals("sfx_seagull_idle")) 
                     {
                         SoundEffect soundEffect = new SoundEffect();
                         soundEffect.SetDayTime(SoundEffect.DayTime.Day);
-                        soundEffect.SetPrefab(prefabAsset);
+                        soundEffect.SetPrefab(asset);
                         soundEffect.SetDelay(1, 1.5f);                     
                         soundEffect.weatherConditionType = WeatherForecast.WeatherConditionType.Clear;     
                         soundEffect.target = seagullSource != null ? seagullSource : mainObject.transform;               
@@ -393,7 +392,7 @@ namespace Thoracle{
                     if(asset.name.Equals("sfx_distant thunder")) 
                     {
                         SoundEffect soundEffect = new SoundEffect();
-                        soundEffect.SetPrefab(prefabAsset);
+                        soundEffect.SetPrefab(asset);
                         soundEffect.weatherConditionType = WeatherForecast.WeatherConditionType.Thunderstorm;
                         soundEffect.target = mainObject.transform;
                         registerSoundEffect(soundEffect);
@@ -401,7 +400,7 @@ namespace Thoracle{
                     if(asset.name.Equals("sfx_serpent_alerted"))
                     {
                         SoundEffect soundEffect = new SoundEffect();
-                        soundEffect.SetPrefab(prefabAsset);
+                        soundEffect.SetPrefab(asset);
                         soundEffect.m_minVol = 0.4f;
                         soundEffect.m_maxVol = 0.6f;
                         soundEffect.SetDelay(1, 1.5f);                     

@@ -369,8 +369,8 @@ namespace Thoracle
         
         private Vector3 GetPosition(float radius)
         {
-            Player player = (Player)Player.m_localPlayer;
-            Transform playerTransform = ((Character)player).m_eye;
+            Player player = Player.m_localPlayer;
+            Transform playerTransform = player.m_eye;
             Vector3 targetPoint = playerTransform.position + playerTransform.forward * (1f + 2f * radius);
             return targetPoint;
         }

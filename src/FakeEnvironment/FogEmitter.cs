@@ -112,8 +112,7 @@ namespace Thoracle {
       }
 
       ParticleSystem.MainModule main = particleSystem.main;
-      Color tmpColor = Color.Lerp(weather.SkyColors.fogColor, Color.white, 0.7f);
-      main.startColor = tmpColor;
+      main.startColor = Color.Lerp(weather.SkyColors.fogColor, Color.white, 0.7f);
       float daytimeFactor = 1;
       if (currentDayFraction > 0.25f && currentDayFraction < 0.75f) {
         daytimeFactor = 2;

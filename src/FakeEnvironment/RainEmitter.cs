@@ -25,10 +25,9 @@ namespace Thoracle
 
         private void InitializeRain()
         {
-            GameObject mainObject = parent;
-            float globeRadius = 0.5f * mainObject.transform.lossyScale.x;
+            float globeRadius = 0.5f * parent.transform.lossyScale.x;
             emitterObject = new GameObject(Registry.GetChildName(Registry.ChildObject.Rain));
-            emitterObject.transform.SetParent(mainObject.transform, false);
+            emitterObject.transform.SetParent(parent.transform, false);
             emitterObject.transform.localRotation = Quaternion.identity;
             emitterObject.transform.localPosition = Vector3.zero;
 
@@ -82,7 +81,7 @@ namespace Thoracle
             Initialized = true;
         }
 
-        public void UpdateRain(Weather weather, float currentDayFractoin)
+        public void UpdateRain(Weather weather, float currentDayFraction)
         {
             if (particleSystem == null) return;
 

@@ -141,7 +141,7 @@ namespace Thoracle
         private static string SecondsToTime(double secs)
         {
             if (secs <= INTRO_TIME) return "Intro";
-            TimeSpan ts = TimeSpan.FromSeconds(secs % 1800 * 24 * 3600 / 1800);
+            TimeSpan ts = TimeSpan.FromSeconds(secs % DAY_LENGTH * 24 * 3600 / DAY_LENGTH);
             return $"{ts.Hours:D2}:{ts.Minutes:D2}";
         }
 

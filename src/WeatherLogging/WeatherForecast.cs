@@ -106,25 +106,25 @@ namespace Thoracle
 
 
             UnityEngine.Random.State state = UnityEngine.Random.state;
-            float a = 0f;
-            float num = 0.5f;
-            float num2 = EnvMan.instance.m_windPeriodDuration;
-            AddWindOctaveLocal(sec, 1, num2, ref a, ref num);
-            AddWindOctaveLocal(sec, 2, num2, ref a, ref num);
-            AddWindOctaveLocal(sec, 4, num2, ref a, ref num);
-            AddWindOctaveLocal(sec, 8, num2, ref a, ref num);
+            float angle = 0f;
+            float intensity = 0.5f;
+            float windPeriodDuration = EnvMan.instance.m_windPeriodDuration;
+            AddWindOctaveLocal(sec, 1, windPeriodDuration, ref angle, ref intensity);
+            AddWindOctaveLocal(sec, 2, windPeriodDuration, ref angle, ref intensity);
+            AddWindOctaveLocal(sec, 4, windPeriodDuration, ref angle, ref intensity);
+            AddWindOctaveLocal(sec, 8, windPeriodDuration, ref angle, ref intensity);
             UnityEngine.Random.state = state;
-            weatherCondition.WindDirection = new Vector3(Mathf.Sin(a), 0f, Mathf.Cos(a));
-            weatherCondition.WindIntensity = Mathf.Lerp(predictedEnv.m_windMin, predictedEnv.m_windMax, num);
-            float num3 = Utils.LengthXZ(position);
-            float num4 = 10500f;
-            float num5 = EnvMan.instance.m_edgeOfWorldWidth;
-            if (num3 > num4 - num5)
+            weatherCondition.WindDirection = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
+            weatherCondition.WindIntensity = Mathf.Lerp(predictedEnv.m_windMin, predictedEnv.m_windMax, intensity);
+            float distanceFromCenter = Utils.LengthXZ(position);
+            float worldRadius = 10500f;
+            float edgeWidth = EnvMan.instance.m_edgeOfWorldWidth;
+            if (distanceFromCenter > worldRadius - edgeWidth)
             {
-                float num6 = Utils.LerpStep(num4 - num5, num4, num3);
-                num6 = (1f - Mathf.Pow(1f - num6, 2f));
+                float edgeFactor = Utils.LerpStep(worldRadius - edgeWidth, worldRadius, distanceFromCenter);
+                edgeFactor = (1f - Mathf.Pow(1f - edgeFactor, 2f));
                 weatherCondition.WindDirection = position.normalized;
-                weatherCondition.WindIntensity = Mathf.Lerp(weatherCondition.WindIntensity, 1f, num6);
+                weatherCondition.WindIntensity = Mathf.Lerp(weatherCondition.WindIntensity, 1f, edgeFactor);
             }
 
 
@@ -149,19 +149,17 @@ namespace Thoracle
             bool isDeepnorth = WorldGenerator.IsDeepnorth(position.x, position.z);
 
             UnityEngine.Random.State state = UnityEngine.Random.state;
-            UnityEngine.Random.InitState((int)((int)time));
+            UnityEngine.Random.InitState((int)time);
             EnvSetup predictedEnv = null;
 
             BiomeSector biomeSector = new BiomeSector(null, biome);
             var envMan = HarmonyLib.Traverse.Create(EnvMan.instance);
-            var availableEnvironmentsStr = envMan.Method("GetAvailableEnvironments", biomeSector);
-            var availableEnvironments = availableEnvironmentsStr.GetValue<List<EnvEntry>>();
+            var availableEnvironments = envMan.Method("GetAvailableEnvironments", biomeSector).GetValue<List<EnvEntry>>();
 
             if (availableEnvironments != null && availableEnvironments.Count > 0)
             {
 
-                var selectWeightedEnvironmentStr = envMan.Method("SelectWeightedEnvironment", availableEnvironments);
-                predictedEnv = selectWeightedEnvironmentStr.GetValue<EnvSetup>();
+                predictedEnv = envMan.Method("SelectWeightedEnvironment", availableEnvironments).GetValue<EnvSetup>();
 
 
                 foreach (var environment in availableEnvironments)
@@ -239,9 +237,9 @@ namespace Thoracle
 
         private static void AddWindOctaveLocal(long timeSec, int octave, float windPeriodDuration, ref float angle, ref float intensity)
         {
-            UnityEngine.Random.InitState((int)((int)((float)timeSec / (windPeriodDuration / (float)octave))));
-            angle += UnityEngine.Random.value * 6.28318548f / (float)octave;
-            intensity += -0.5f / (float)octave + UnityEngine.Random.value / (float)octave;
+            UnityEngine.Random.InitState((int)((float)timeSec / (windPeriodDuration / octave)));
+            angle += UnityEngine.Random.value * (Mathf.PI * 2f) / octave;
+            intensity += -0.5f / octave + UnityEngine.Random.value / octave;
         }
 
 
