@@ -44,7 +44,7 @@ namespace Thoracle
           triangles.Add(idx); triangles.Add(nextIdx); triangles.Add(nextIdx + 3);
           triangles.Add(idx + 3); triangles.Add(nextIdx + 2); triangles.Add(idx + 2);
           triangles.Add(idx + 3); triangles.Add(nextIdx + 3); triangles.Add(nextIdx + 2);
-          triangles.Add(idx); triangles.Add(idx + 1); triangles.Add(nextIdx + 2 - 1);
+          triangles.Add(idx); triangles.Add(idx + 1); triangles.Add(nextIdx + 1);
           triangles.Add(idx); triangles.Add(nextIdx + 1); triangles.Add(nextIdx);
         }
       }
@@ -91,7 +91,7 @@ namespace Thoracle
           triangles.Add(idx + 3); triangles.Add(nextIdx + 2); triangles.Add(idx + 2);
           triangles.Add(idx + 3); triangles.Add(nextIdx + 3); triangles.Add(nextIdx + 2);
           // Mặt dưới
-          triangles.Add(idx); triangles.Add(idx + 1); triangles.Add(nextIdx + 2 - 1);
+          triangles.Add(idx); triangles.Add(idx + 1); triangles.Add(nextIdx + 1);
           triangles.Add(idx); triangles.Add(nextIdx + 1); triangles.Add(nextIdx);
         }
       }
@@ -584,12 +584,12 @@ namespace Thoracle
       for (int i = 0; i <= rings; i++)
       {
         float ringT = i / (float)rings;
-        float polar = ringT * 3.14159274F;
+        float polar = ringT * Mathf.PI;
 
         for (int j = 0; j <= segments; j++)
         {
           float segmentT = j / (float)segments;
-          float azimuth = segmentT * 3.14159274F * 2f;
+          float azimuth = segmentT * Mathf.PI * 2f;
           float x = Mathf.Sin(polar) * Mathf.Cos(azimuth);
           float y = Mathf.Cos(polar);
           float z = Mathf.Sin(polar) * Mathf.Sin(azimuth);
@@ -601,17 +601,17 @@ namespace Thoracle
           float uv_y = 1f - ringT;
 
           // Cutoff UV calculation
-          float u_cutoff;
+          float v_cutoff;
           if (uv_y < cutoff)
           {
-            u_cutoff = 0;
+            v_cutoff = 0;
           }
           else
           {
-            u_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
+            v_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
           }
 
-          uvs[vertIndex] = new Vector2(uv_x, u_cutoff);
+          uvs[vertIndex] = new Vector2(uv_x, v_cutoff);
 
           ++vertIndex;
         }
@@ -663,12 +663,12 @@ namespace Thoracle
       for (int i = 0; i <= rings; i++)
       {
         float ringT = i / (float)rings;
-        float polar = ringT * 3.14159274F;
+        float polar = ringT * Mathf.PI;
 
         for (int j = 0; j <= segments; j++)
         {
           float segmentT = j / (float)segments;
-          float azimuth = segmentT * 3.14159274F * 2f;
+          float azimuth = segmentT * Mathf.PI * 2f;
           float x = Mathf.Sin(polar) * Mathf.Cos(azimuth);
           float y = Mathf.Cos(polar);
           float z = Mathf.Sin(polar) * Mathf.Sin(azimuth);
@@ -680,17 +680,17 @@ namespace Thoracle
           float uv_y = 1f - ringT;
 
           // Cutoff UV calculation
-          float u_cutoff;
+          float v_cutoff;
           if (uv_y < cutoff)
           {
-            u_cutoff = 0;
+            v_cutoff = 0;
           }
           else
           {
-            u_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
+            v_cutoff = (uv_y - cutoff) / (1.0F - cutoff);
           }
 
-          uvs[vertIndex] = new Vector2(uv_x, u_cutoff);
+          uvs[vertIndex] = new Vector2(uv_x, v_cutoff);
 
           ++vertIndex;
         }
@@ -820,18 +820,16 @@ namespace Thoracle
       float surfaceHeight = radius * Mathf.Cos(theta);
 
       // Vòng mở đầu của lòng đại dương
-      float overrideHeight = depthOffset;
-      float overrideRadius = surfaceRadius;
 
 
       for (int j = 0; j <= segments; j++)
       {
         float phi = (float)j / segments;
 
-        float x = overrideRadius * Mathf.Sin(phi * 2 * Mathf.PI);
-        float z = overrideRadius * Mathf.Cos(phi * 2 * Mathf.PI);
+        float x = surfaceRadius * Mathf.Sin(phi * 2 * Mathf.PI);
+        float z = surfaceRadius * Mathf.Cos(phi * 2 * Mathf.PI);
 
-        Vector3 vertex = new Vector3(x, surfaceHeight + overrideHeight, z);
+        Vector3 vertex = new Vector3(x, surfaceHeight + depthOffset, z);
         vertices.Add(vertex);
 
         // map UVs to triangles 
@@ -846,18 +844,18 @@ namespace Thoracle
       for (int i = offset; i <= totalRings; i++)
       {
         float theta2 = Mathf.PI * i / totalRings;
-        float layerRadius = radius * Mathf.Cos(theta2);
-        float computedHeight = radius * Mathf.Sin(theta2);
+        float layerHeight = radius * Mathf.Cos(theta2);
+        float layerRadius = radius * Mathf.Sin(theta2);
 
         // a circle on the X Z plane
         for (int j = 0; j <= segments; j++)
         {
           float phi = (float)j / segments;
 
-          float x = computedHeight * Mathf.Sin(phi * 2 * Mathf.PI);
-          float z = computedHeight * Mathf.Cos(phi * 2 * Mathf.PI);
+          float x = layerRadius * Mathf.Sin(phi * 2 * Mathf.PI);
+          float z = layerRadius * Mathf.Cos(phi * 2 * Mathf.PI);
 
-          Vector3 vertex = new Vector3(x, layerRadius, z);
+          Vector3 vertex = new Vector3(x, layerHeight, z);
           vertices.Add(vertex);
 
           // map UVs to triangles 
@@ -869,8 +867,8 @@ namespace Thoracle
       }
 
       // Cup Triangles
-      int init = totalRings - surfaceRings - 1;
-      for (int i = 0; i < init; i++)
+      int stripCount = totalRings - surfaceRings - 1;
+      for (int i = 0; i < stripCount; i++)
       {
         // Index theo hàng
         int currentRowStart = i * (segments + 1);

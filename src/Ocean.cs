@@ -181,7 +181,7 @@ namespace Thoracle
         float oAngle = Repeat(CalculateAngleToNorth(wave.direction),360f);
         float deltaAngle = GetDeltaTargetAngle(oAngle, tAngle);
         tAngle += deltaAngle;
-        float currentDif = absDiff = Abs(tAngle - oAngle);
+        float currentDif = Abs(tAngle - oAngle);
         float currentStep = currentDif / changeSpeed * dt;
         float cAngle = MoveTowards(oAngle, tAngle, currentStep);
         
@@ -216,11 +216,6 @@ namespace Thoracle
       karveRollAngle = CalculateKarveRollAngle(weather, karveCourseAngle, time - 0.5f);
 
       miniKarve.transform.localRotation = CalculateKarveRotation(karveCourseAngle, karvePitchAngle, karveRollAngle);
-
-      Vector3 ForeWardInWorldSpace = miniKarve.transform.parent.TransformDirection(weather.InterpolatedWindDirection.normalized);
-      Vector3 ForeWardInLocalSpace = miniKarve.transform.TransformDirection(weather.InterpolatedWindDirection.normalized);
-
-      Vector3 reverseVector = -miniKarve.transform.InverseTransformDirection(weather.InterpolatedWindDirection.normalized);
     }
 
     private void UpdateKarve(Weather weather, float time, float dt)
@@ -284,12 +279,12 @@ namespace Thoracle
       Vector3 bowPosition = new Vector3(halfLengthOfBoat * Sin(radAngle), 0, halfLengthOfBoat * Cos(radAngle));
       Vector3 sternPosition = new Vector3(halfLengthOfBoat * Sin(radAngleAft), 0, halfLengthOfBoat * Cos(radAngleAft));
 
-      Vector3 Temp1 = CalculateAtPosition(bowPosition, time);
-      Vector3 Temp2 = CalculateAtPosition(sternPosition, time);
+      Vector3 bowPoint = CalculateAtPosition(bowPosition, time);
+      Vector3 sternPoint = CalculateAtPosition(sternPosition, time);
 
-      float angle = Atan2(Temp2.y - Temp1.y, halfLengthOfBoat * 2) * Rad2Deg;
-      UpdateDebugBall(ballBow, Temp1);
-      UpdateDebugBall(ballStern, Temp2);
+      float angle = Atan2(sternPoint.y - bowPoint.y, halfLengthOfBoat * 2) * Rad2Deg;
+      UpdateDebugBall(ballBow, bowPoint);
+      UpdateDebugBall(ballStern, sternPoint);
 
       return angle;
     }
@@ -301,13 +296,13 @@ namespace Thoracle
       Vector3 pPosition = new Vector3(halfWidthOfBoat * Sin(radAnglePortSide), 0f, halfWidthOfBoat * Cos(radAnglePortSide));
       Vector3 sPosition = new Vector3(halfWidthOfBoat * Sin(radAngleStarboard), 0f, halfWidthOfBoat * Cos(radAngleStarboard));
 
-      Vector3 Temp1 = CalculateAtPosition(pPosition, time);
-      Vector3 Temp2 = CalculateAtPosition(sPosition, time);
+      Vector3 portPoint = CalculateAtPosition(pPosition, time);
+      Vector3 starboardPoint = CalculateAtPosition(sPosition, time);
 
       float bias = weather.InterpolatedWindIntensity * 20f; // HardCoded
-      float angle = (Atan2(Temp2.y - Temp1.y, halfWidthOfBoat * 2) * Rad2Deg) + bias;
-      UpdateDebugBall(ballPort, Temp1);
-      UpdateDebugBall(ballStarboard, Temp2);
+      float angle = (Atan2(starboardPoint.y - portPoint.y, halfWidthOfBoat * 2) * Rad2Deg) + bias;
+      UpdateDebugBall(ballPort, portPoint);
+      UpdateDebugBall(ballStarboard, starboardPoint);
 
       return angle;
     }
@@ -371,10 +366,7 @@ namespace Thoracle
       float nz = orig.z;
       float ox = 0f;
       float oz = 0f;
-      float sy = 0f;
       float y = 0;
-      float steepnessSum = 0;
-      float cFactor = 0;
       foreach (Wave wave in waves)
       {
         float kFactor = wave.baseWave.kFactor;
@@ -383,22 +375,18 @@ namespace Thoracle
         {
           continue;
         }
-        cFactor++;
         Vector3 dir = wave.direction;
         float speed = wave.baseWave.speed * kFactor;
         float phase = (kFactor * wave.direction.x * nx) + (kFactor * wave.direction.z * nz) - (speed * time);
         float cosPhase = Cos(phase);
         float sinPhase = Sin(phase);
-        sy = sy + (wave.amplitude * sinPhase);
 
         y += wave.amplitude * sinPhase;
         float steepness = wave.baseWave.steepness / (kFactor * waves.Count);
         ox = ox + (steepness * dir.x * cosPhase);
         oz = oz + (steepness * dir.z * cosPhase);
-        steepnessSum += steepness;
       }
-      Vector3 result = new Vector3(nx + ox, y + orig.y, nz + oz);
-      return result;
+      return new Vector3(nx + ox, y + orig.y, nz + oz);
     }
 
     private float GetCrestCutoff(Wave wave)
@@ -424,11 +412,11 @@ namespace Thoracle
       List<int> trianglesList = new List<int>();
 
       float horizonAngle = PI * surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
+      float horizonRadius = radius * Sin(horizonAngle);
       float height = radius * Cos(horizonAngle);
       for (int ring = 0; ring <= surfaceRings; ring++)
       {
-        float ringPercent = horizon * ((float)ring / (float)surfaceRings);
+        float ringPercent = horizonRadius * ((float)ring / (float)surfaceRings);
         float yOffset = ring == surfaceRings ? depth : 0;
         for (int vert = 0; vert <= segments; vert++)
         {
@@ -486,16 +474,14 @@ namespace Thoracle
       List<Vector2> UVList = new List<Vector2>();
       List<int> trianglesList = new List<int>();
       float horizonAngle = PI * surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
+      float horizonRadius = radius * Sin(horizonAngle);
       float height = radius * Cos(horizonAngle);
-      float cupDepth = depth;
-      float cupHorizon = horizon;
       for (int vert = 0; vert <= segments; vert++)
       {
         float h = (float)vert / (float)segments;
-        float xPos = cupHorizon * Sin(h * 2 * PI);
-        float zPos = cupHorizon * Cos(h * 2 * PI);
-        Vector3 vertex = new Vector3(xPos, height + cupDepth, zPos);
+        float xPos = horizonRadius * Sin(h * 2 * PI);
+        float zPos = horizonRadius * Cos(h * 2 * PI);
+        Vector3 vertex = new Vector3(xPos, height + depth, zPos);
         verticesList.Add(vertex);
         float u = xPos / (radius * 2) + 0.5f;
         float v = zPos / (radius * 2) + 0.5f;
@@ -631,9 +617,9 @@ namespace Thoracle
     private Vector3 CalculateAtPosition(Vector3 pos, float time)
     {
       float horizonAngle = PI * surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
+      float horizonRadius = radius * Sin(horizonAngle);
       float preMagnitude = pos.magnitude;
-      float densityFactor = (((preMagnitude / horizon) * surfaceRings) / surfaceRings);
+      float densityFactor = (((preMagnitude / horizonRadius) * surfaceRings) / surfaceRings);
       Vector3 dirVector = CalculateWave(pos, time);
       float postMagnitude = dirVector.magnitude;
       Vector3 newAfterPos = dirVector.normalized * ((preMagnitude * densityFactor) + ((1 - densityFactor) * postMagnitude));
@@ -645,8 +631,8 @@ namespace Thoracle
     {
       float halfLengthOfBoat = boatLength * 0.5f;
       float horizonAngle = PI * surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
-      float densityFactor = (((halfLengthOfBoat / horizon) * surfaceRings) / surfaceRings);
+      float horizonRadius = radius * Sin(horizonAngle);
+      float densityFactor = (((halfLengthOfBoat / horizonRadius) * surfaceRings) / surfaceRings);
       Vector3 bowPosition = new Vector3(halfLengthOfBoat* Sin(karveCourseAngle * Deg2Rad), 0, halfLengthOfBoat * Cos(karveCourseAngle * Deg2Rad));
 
       // Calculate new positions for every vertex only the ones pertaining to the edges will be used but avoids for loop
@@ -655,7 +641,7 @@ namespace Thoracle
       float preMagnitude = bowPosition.magnitude;
       // Interpolates between the normal position of a ring on the mesh (if the ocean was still) and original position (with waves) with percentage density
       Vector3 newAfterPos = dirVector.normalized * ((preMagnitude * densityFactor) + ((1 - densityFactor) * postMagnitude));
-      Vector3 Temp2 = new Vector3(bowPosition.x, newAfterPos.y, bowPosition.z);
+      Vector3 bowBallPosition = new Vector3(bowPosition.x, newAfterPos.y, bowPosition.z);
 
       Debug.Log("Temp2.y " + newAfterPos.y);
 
@@ -669,7 +655,7 @@ namespace Thoracle
         switch (vertId)
         {
           case 0:
-            UpdateDebugBall(ballBow, Temp2);
+            UpdateDebugBall(ballBow, bowBallPosition);
             break;
           case 1:
             UpdateDebugBall(ballStarboard, workingVertex);
@@ -712,16 +698,16 @@ namespace Thoracle
       };
 
       // Calculate the boat edge positions for each cardinal direction
-      Vector2 bowPosition = new Vector3(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
+      Vector2 bowPosition = new Vector2(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
       courseAngle += 90f;
       halfLengthOfBoat = boatWidth * 0.5f;
-      Vector2 starboardPosition = new Vector3(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
+      Vector2 starboardPosition = new Vector2(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
       courseAngle += 90f;
       halfLengthOfBoat = boatLength * 0.5f;
-      Vector2 sternPosition = new Vector3(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
+      Vector2 sternPosition = new Vector2(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
       courseAngle += 90f;
       halfLengthOfBoat = boatWidth * 0.5f;
-      Vector2 portPosition = new Vector3(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
+      Vector2 portPosition = new Vector2(Sin(courseAngle * Deg2Rad) * halfLengthOfBoat, Cos(courseAngle * Deg2Rad) * halfLengthOfBoat);
 
       Vector2[] basePositions = new Vector2[]
       {
@@ -760,7 +746,7 @@ namespace Thoracle
     private float distance2d(Vector3 a, Vector3 b)
     {
       Vector2 va = new Vector2(a.x, a.z);
-      Vector2 vb = new Vector3(b.x, b.z);
+      Vector2 vb = new Vector2(b.x, b.z);
       return Vector2.Distance(va, vb);
     }
 
@@ -770,9 +756,6 @@ namespace Thoracle
 
       List<Vector2> foamUVs = new List<Vector2>();
       List<Vector3> rings = new List<Vector3>();
-      float horizonAngle = PI * surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
-
 
       float maxHeight = GetOverallMaxHeigth();
       float crestThreshold = MaterialCreator.GetCrestThreshold() ;
@@ -805,13 +788,13 @@ namespace Thoracle
 
 
       }
-      int hp = 0;
+      int crestVertexCount = 0;
       int uvCount = foamUVs.Count;
       foreach (Vector2 uv in foamUVs)
       {
         if (uv.x > crestThreshold)
         {
-          hp++;
+          crestVertexCount++;
         }
         
       }
@@ -826,10 +809,8 @@ namespace Thoracle
 
       List<Vector2> foamUVs = new List<Vector2>();
       List<Vector3> rings = new List<Vector3>();
-      List<Vector3> surfaceRings = new List<Vector3>();
+      List<Vector3> rimVertices = new List<Vector3>();
       int frustumRings = totalRings - Ocean.surfaceRings;
-      float horizonAngle = PI * Ocean.surfaceRings / totalRings; // Horizon is determined by the number of rings not segments
-      float horizon = radius * Sin(horizonAngle);
 
       int workingIndex = 0;
       float density = 1;
@@ -842,22 +823,22 @@ namespace Thoracle
         float preMagnitude = baseVertex.magnitude;
         Vector3 newAfterPos = dirVector.normalized * ((preMagnitude * density) + ((1 - density) * postMagnitude));
         rings.Add(newAfterPos);
-        surfaceRings.Add(newAfterPos);
+        rimVertices.Add(newAfterPos);
       }
       for (int ring = 2 + Ocean.surfaceRings; ring <= totalRings; ring++)
       {
-        int crest = ring - Ocean.surfaceRings;
+        int cupRing = ring - Ocean.surfaceRings;
         for (int vert = 0; vert <= segments; vert++)
         {
 
-          density = 1 - ((float)crest / (float)frustumRings);
-          float height = surfaceRings[vert].y * density;
+          density = 1 - ((float)cupRing / (float)frustumRings);
+          float height = rimVertices[vert].y * density;
 
           Vector3 baseVertex = meshBaseVertices[workingIndex++];
-          horizon = baseVertex.magnitude;
+          float baseMagnitude = baseVertex.magnitude;
           Vector3 newPos = baseVertex;
           newPos.y += height;
-          rings.Add(newPos.normalized * horizon);
+          rings.Add(newPos.normalized * baseMagnitude);
         }
       }
 

@@ -59,8 +59,6 @@ namespace Thoracle
         public void Initialize(ThoracleMod.IThoracleController controller)
         {
             this.visionControllerOcean = (VisionControllerOcean)controller;
-            visionControllerOcean.GetRadius();
-            float horizon = visionControllerOcean.GetHorizon();
 
             // Atmosphere sphere
             atmoSphereMaterial = MaterialCreator.GetAtmosphereMaterial();
@@ -233,7 +231,6 @@ namespace Thoracle
             // Pre-storm storming factor calculation
             float clearToRainProgress = Mathf.Clamp01((Mathf.Clamp01((weather.ClearToRain - 0.2f)*1.5f) - 0.7f)*3.3f);// Once ClearToRain exceeds 0.2 we start ramping up over the rest of its range, normalizing it to 0 to 1
             float lightningFrequency = 8.0f * clearToRainProgress + 3.0f;
-            float dayFrac = weather.GetCurrentDayFraction();
             if (cloudSphereMaterial != null)
             {
                 cloudSphereMaterial.SetFloat("_StormFactor", clearToRainProgress);
@@ -310,10 +307,6 @@ namespace Thoracle
             if (cloudDome == null) return;
 
             float windIntensity = weather.InterpolatedWindIntensity;
-            float angleToNorth = Vector3.SignedAngle(north, weather.InterpolatedWindDirection, Vector3.up);
-            Vector3 dirToNorth = new Vector3(Mathf.Sin(angleToNorth * Mathf.Deg2Rad), 0, Mathf.Cos(angleToNorth * Mathf.Deg2Rad));
-            Vector3 cornerWindDirection = weather.InterpolatedWindDirection;
-            Vector3 rainWindDirection = weather.InterpolatedWindDirection;
             Vector2 windOffset = new Vector2(weather.InterpolatedWindDirection.x, weather.InterpolatedWindDirection.z) * windIntensity;
             currentWindOffset -= windOffset * deltaTime * WIND_TO_CLOUD_FACTOR;
             currentWindOffsetRain -= windOffset * 1.2f * deltaTime * WIND_TO_CLOUD_FACTOR;
@@ -355,16 +348,16 @@ namespace Thoracle
         float GetSunSetFactor(float currentDayFraction)
         {
             float s = 0;
-            float htf = 0.08f;
+            float halfTransitionWidth = 0.08f;
             float sunSetPosition1 = 0.23f;
             float sunSetPosition2 = 0.77f;
-            if (currentDayFraction >= sunSetPosition1 - htf && currentDayFraction <= sunSetPosition1 + htf)
+            if (currentDayFraction >= sunSetPosition1 - halfTransitionWidth && currentDayFraction <= sunSetPosition1 + halfTransitionWidth)
             {
-                s = 1 - Mathf.Abs((currentDayFraction - sunSetPosition1) / htf);
+                s = 1 - Mathf.Abs((currentDayFraction - sunSetPosition1) / halfTransitionWidth);
             }
-            if (currentDayFraction >= sunSetPosition2 - htf && currentDayFraction <= sunSetPosition2 + htf)
+            if (currentDayFraction >= sunSetPosition2 - halfTransitionWidth && currentDayFraction <= sunSetPosition2 + halfTransitionWidth)
             {
-                s = 1 - Mathf.Abs((currentDayFraction - sunSetPosition2) / htf);
+                s = 1 - Mathf.Abs((currentDayFraction - sunSetPosition2) / halfTransitionWidth);
             }
             s = 2 * s - s * s;
             return s;
