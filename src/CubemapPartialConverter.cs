@@ -155,7 +155,7 @@ namespace Thoracle
 
 
 
-        public static Texture2D ConvertUpperTwoThirds2(
+        public static Texture2D ConvertUpperTwoThirdsZenithColor(
     Cubemap sourceCubemap,
     int width = 2048)
         {
@@ -239,7 +239,7 @@ namespace Thoracle
 
 
 
-        public static Texture2D ConvertUpperTwoThirds4(
+        public static Texture2D ConvertUpperTwoThirdsFromHorizon(
     Cubemap sourceCubemap,
     int width = 2048)
         {
@@ -346,7 +346,7 @@ namespace Thoracle
                     float vFace = 0.5f * (vc / maxAxis + 1);
 
                     // Sample from cubemap
-                    Color sample = GetCubemapPixelBilinear2(sourceCubemap, face, uFace, vFace, cubemapSize);
+                    Color sample = GetCubemapPixelBilinear(sourceCubemap, face, uFace, vFace, cubemapSize);
                     sample.a = 1f;
                     pixels[y * width + x] = sample;
                 }
@@ -358,37 +358,6 @@ namespace Thoracle
             outputTexture.Apply();
 
             return outputTexture;
-        }
-
-        private static Color GetCubemapPixelBilinear2(Cubemap cube, CubemapFace face, float u, float v, int faceSize)
-        {
-            // Convert normalized coords (0..1) to continuous pixel coords in the face
-            float fx = u * (faceSize - 1);
-            float fy = v * (faceSize - 1);
-
-            // x0..y1 define the four neighboring pixels
-            int x0 = Mathf.FloorToInt(fx);
-            int y0 = Mathf.FloorToInt(fy);
-            int x1 = Mathf.Clamp(x0 + 1, 0, faceSize - 1);
-            int y1 = Mathf.Clamp(y0 + 1, 0, faceSize - 1);
-
-            // Fraction within the two-pixel range
-            float s = fx - x0;
-            float t = fy - y0;
-
-            // Fetch the 4 neighboring colors from the cube face
-            Color c00 = cube.GetPixel(face, x0, y0);
-            Color c10 = cube.GetPixel(face, x1, y0);
-            Color c01 = cube.GetPixel(face, x0, y1);
-            Color c11 = cube.GetPixel(face, x1, y1);
-
-            // Standard bilinear interpolation
-            // Interpolate horizontally first, then vertically
-            Color cx0 = Color.Lerp(c00, c10, s);
-            Color cx1 = Color.Lerp(c01, c11, s);
-            Color cFinal = Color.Lerp(cx0, cx1, t);
-
-            return cFinal;
         }
     }
 }

@@ -92,12 +92,12 @@ public class HelperTests
         Assert.Equal(faces[CubemapFace.NegativeX], first.GetPixel(16, 12));
         Assert.Equal(faces[CubemapFace.PositiveY], first.GetPixel(20, 31));
 
-        Texture2D second = CubemapPartialConverter.ConvertUpperTwoThirds2(cube, 64);
+        Texture2D second = CubemapPartialConverter.ConvertUpperTwoThirdsZenithColor(cube, 64);
         Assert.Equal(Color.black, second.GetPixel(40, 10));
         Assert.Equal(opaque(CubemapFace.PositiveY), second.GetPixel(31, 11));
         Assert.Equal(opaque(CubemapFace.PositiveY), second.GetPixel(0, 20));
 
-        Texture2D fourth = CubemapPartialConverter.ConvertUpperTwoThirds4(cube, 64);
+        Texture2D fourth = CubemapPartialConverter.ConvertUpperTwoThirdsFromHorizon(cube, 64);
         Assert.Equal((64, 32), (fourth.width, fourth.height));
         Assert.Equal(Color.black, fourth.GetPixel(40, 10));
         Assert.Equal(opaque(CubemapFace.PositiveZ), fourth.GetPixel(31, 11));
