@@ -57,7 +57,7 @@ namespace Thoracle
 
     private Vector3 karveCourse = Vector3.forward;
 
-    private List<NewWave> newWaves; // Noise waves for water surface bodies
+    private List<NewWave> newWaves = new List<NewWave>(); // Noise waves for water surface bodies
     private List<Wave> waves; // Waves for diummy karve
     private List<BaseWave> baseWaves; // Base calculations for waves for karve
     private Vector2 currentFoamOffset = Vector2.zero;
@@ -859,10 +859,10 @@ namespace Thoracle
       Vector3 waveInfluenceX = GetDeltaFromWaves(workingPosition.x + distance, workingPosition.z, time);
 
 
-      float pitch = Atan2(waveInfluence.y - waveInfluenceZ.y, distance) * Rad2Deg;
-      float roll = Atan2(waveInfluence.y - waveInfluenceX.y, distance) * Rad2Deg;
+      float pitch = Atan2(waveInfluence.y - waveInfluenceZ.y, -distance) * Rad2Deg;
+      float roll = Atan2(waveInfluence.y - waveInfluenceX.y, -distance) * Rad2Deg;
 
-      miniKarve.transform.localRotation = Quaternion.Euler(pitch, workingPosition.y, roll);
+      miniKarve.transform.localRotation = Quaternion.Euler(pitch, karveCourseAngle, roll);
     }
 
     #endregion
@@ -1000,7 +1000,6 @@ namespace Thoracle
       {
         newWave.waveType = WaveType.SubMain;
       }
-      newWave.waveType = WaveType.SubMain;
       newWave.waveId = baseWave.waveId+" Sub";
       newWave.speed = CalculateSpeedFromWaveLenght(newWave);
       return newWave;

@@ -23,6 +23,10 @@ public class AltarTests
             Assert.NotNull(prefab.transform.Find(part));
         }
         Assert.Equal(Enumerable.Range(0, 9), prefab.GetComponentsInChildren<SacrificeHook>(true).Select(h => h.HookIndex));
+        var container = new GameObject("container");
+        container.SetActive(false);
+        Thoracle.Thoracle.CreateThoracle().GetPieceObject(container.transform);
+        Assert.DoesNotContain(Resources.FindObjectsOfTypeAll<GameObject>(), g => g.transform.parent == null && (g.name == "hoop" || g.name == "offeringStandTemplate"));
 
         GameObject altar = Game.PlaceAltar();
         Assert.Equal("$Thoracle_Piece_Altar(Clone)", altar.name);

@@ -50,11 +50,15 @@ public class VisionTests
     {
         Prepare(4, 1, 1, 2);
         Material sphere = altar.GetComponent<MeshRenderer>().sharedMaterial;
+        Run(0.05f);
+        Vector3 hung = altar.GetComponent<ThoracleAltar>().m_attachPoints[1].Find("Visual_Fish2").localScale;
         Assert.True(altar.GetComponent<ThoracleAltar>().Interact(player, true, false));
         Run(0.2f);
         Assert.NotNull(altar.transform.Find("fx_Lightning(Clone)"));
+        Assert.Equal(Vector3.one * 0.5f, altar.transform.Find("fx_Lightning(Clone)").localScale);
+        Assert.Equal(Vector3.one, ZNetScene.instance.GetPrefab("fx_Lightning").transform.localScale);
         Transform fish = altar.GetComponent<ThoracleAltar>().m_attachPoints[1].Find("Visual_Fish2");
-        Assert.True(fish.localScale.x < 0.5f * 1.26f);
+        Assert.True(fish.localScale.x < hung.x);
         Assert.NotEqual(Color.black, fish.GetComponentInChildren<MeshRenderer>().material.GetColor("_EmissionColor"));
 
         var hours = new List<float>();
@@ -64,6 +68,12 @@ public class VisionTests
         Assert.Equal(0f, sphere.GetColor("_Color").a);
         Assert.True(Child(Registry.ChildObject.MiniKarve).gameObject.activeInHierarchy);
         Assert.All(ZNetScene.instance.GetPrefab("Karve").GetComponentsInChildren<MeshRenderer>(true), r => Assert.Equal(("karve_wood", 2000), (r.sharedMaterial.name, r.sharedMaterial.renderQueue)));
+        Assert.Equal(0.01f, Child(Registry.ChildObject.MiniKarve).GetComponentInChildren<LineRenderer>(true).startWidth);
+        // On water without noise waves the karve floats level, on its course.
+        Transform pivot = Child(Registry.ChildObject.ShipPivot);
+        Vector3 bow = pivot.localRotation * Vector3.forward;
+        altar.GetComponent<Ocean>().UpdateKarvePosition(pivot.gameObject, Time.time);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0f, Mathf.Atan2(bow.x, bow.z) * Mathf.Rad2Deg, 0f), pivot.localRotation) < 0.01f);
         Run(10f, w => hours.Add(Mathf.Floor(w.GetCurrentDayFraction() * 24f + 0.01f)));
 
         Assert.Equal(new float[] { 2, 3, 4, 5, 6, 7, 8, 9, 10 }, hours.Distinct());

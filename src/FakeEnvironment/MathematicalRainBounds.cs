@@ -24,7 +24,7 @@ namespace Thoracle {
       int activeCount = ps.GetParticles(particles);
       bool changed = false;
 
-      float maxSqr = 0.98f * 0.98f;
+      float maxSqr = maxRadius * maxRadius;
       int countHitBounds = 0;
       int countDidRemove = 0;
       int countBelowHorizon = 0;

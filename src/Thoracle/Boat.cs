@@ -105,8 +105,8 @@ namespace Thoracle
             windIntensity += (noise * w.InterpolatedWindIntensity) * 0.3f;
             var boatSpeed = (!stormCondition ? windIntensity : windIntensity * 0.5f);
 
-            float fixedDeltaTime = Time.fixedDeltaTime;
-             UpdateSailSize(w, fixedDeltaTime);
+            float deltaTime = Time.deltaTime;
+             UpdateSailSize(w, deltaTime);
             if (m_sailCloth != null && m_sailCloth.IsValid())
             {
                 if (resetCloth)
@@ -126,7 +126,7 @@ namespace Thoracle
             }
             else
             {
-                AnimateSailManual(w, boatSpeed, fixedDeltaTime);
+                AnimateSailManual(w, boatSpeed, deltaTime);
             }
         }
 

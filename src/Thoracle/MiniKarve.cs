@@ -85,7 +85,7 @@ namespace Thoracle
             Transform shipModel = miniaturKarve.transform.Find("ship");
             if (shipModel != null)
             {
-                foreach (LineRenderer lineRenderer in miniaturKarve.GetComponentsInChildren<LineRenderer>())
+                foreach (LineRenderer lineRenderer in miniaturKarve.GetComponentsInChildren<LineRenderer>(true))
                 {
                     float fixedWidth = 0.01f;
                     lineRenderer.startWidth = fixedWidth;

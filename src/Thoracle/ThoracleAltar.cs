@@ -625,7 +625,7 @@ namespace Thoracle
                         Model = visual,
                         Renderer = meshRenderer,
                         // Use the quality-scaled size as the starting point for animation
-                        StartScale = visual.transform.localScale * qualityScale, 
+                        StartScale = visual.transform.localScale, 
                         StartPos = visual.transform.localPosition,
                         Transform = visual.transform
                     };
@@ -641,10 +641,12 @@ namespace Thoracle
             string prefabLightningName = "fx_Lightning";
             string prefabChainLigntningHitName = "fx_chainlightning_hit";
             GameObject prefabLightning = ZNetScene.instance.GetPrefab(prefabLightningName);
+            Vector3 prefabLightningScale = prefabLightning.transform.localScale;
             prefabLightning.transform.localScale = scale;
             
             // Spawn and destroy original lightning (critical path visual)
             SpawnAndDestroyFx(prefabLightning, sphereTransformPosition, Quaternion.identity, sphereTransform, duration);
+            prefabLightning.transform.localScale = prefabLightningScale;
             
             // Short initial delay
             yield return new WaitForSeconds(0.10f);
@@ -694,7 +696,9 @@ namespace Thoracle
                 SpawnAndDestroyFx(prefabChainLigntningHit, origin.position, Quaternion.identity, sphereTransform, -1f);
                 
                 // Lingering Lightning at fish position (Child of sphereTransform)
+                prefabLightning.transform.localScale = scale;
                 SpawnAndDestroyFx(prefabLightning, origin.position, Quaternion.identity, sphereTransform, 2.0f);
+                prefabLightning.transform.localScale = prefabLightningScale;
             }
 
             

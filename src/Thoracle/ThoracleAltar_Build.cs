@@ -132,6 +132,7 @@ namespace Thoracle
             GameObject hoop = CreateHoop(loopDiameter, elementHeigth, spaceBetweenHooks,256, numberOfBumps, bumpsRelativeheigth);
             hoop.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
             Instantiate(hoop, parent, hoopPosition, localScale);
+            GameObject.DestroyImmediate(hoop);
             
             float armHookSlope = 20.0f;
             float bumpSlopeOffset = 10.0f;
@@ -466,6 +467,7 @@ namespace Thoracle
                 hook.HookIndex = i;
                 hook.ParentAltar=altar;
             }
+            GameObject.DestroyImmediate(offeringStandTemplate);
         }
         private static Vector3 AdaptWoodPoleLog(Vector3 orig, float thickness, float stretch) {
             return new Vector3(orig.x * thickness, orig.y* stretch, orig.z * thickness);
