@@ -57,7 +57,7 @@ namespace Thoracle
                 Debug.LogError("[DioramaMod] Kein Renderer auf dem Wasser-Objekt gefunden!");
                 return;
             }
-            LogMaterialProperties(renderer.material);
+            LogMaterialProperties(renderer.sharedMaterial);
         }
 
         public static void LogMaterialProperties(Material mat)

@@ -331,12 +331,13 @@ namespace Thoracle
                 }
 
                 var material = new Material(oceanShader);
-                oceanSurfaceMaterial = material;
 
                 Material sourceOceanMaterial = GetOriginalOceanMaterial();
 
                 if (sourceOceanMaterial != null)
                 {
+                    oceanSurfaceMaterial = material;
+                    oceanCupMaterial = null;
 
                     Texture foamGradientTexture = sourceOceanMaterial.GetTexture("_FoamTex");
                     Texture foamNoiseTexture = sourceOceanMaterial.GetTexture("_FoamHighTex");
@@ -407,6 +408,10 @@ namespace Thoracle
 
                     material.SetColor("_FoamColor", new Color(0.5f, 0.5f, 0.5f, 1f));
                     material.renderQueue = Registry.GetRenderQueue(Registry.ChildObject.OceanSurface);
+                }
+                else
+                {
+                    return material;
                 }
             }
             return oceanSurfaceMaterial;
@@ -529,7 +534,7 @@ namespace Thoracle
 
         public static Material GetFogMaterial()
         {
-            Material fogMaterial = GetMaterialByName("dragon_coldbreath_solid");
+            Material fogMaterial = new Material(GetMaterialByName("dragon_coldbreath_solid"));
 
             fogMaterial.renderQueue = Registry.GetRenderQueue(Registry.ChildObject.Fog);
             return fogMaterial;

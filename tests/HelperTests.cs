@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using HarmonyLib;
 using Thoracle;
 using UnityEngine;
@@ -119,6 +120,9 @@ public class HelperTests
         MaterialAnalyzer.LogMaterialProperties((GameObject)null);
         MaterialAnalyzer.LogMaterialProperties(Game.Hook(altar, 0).gameObject);
         MaterialAnalyzer.LogMaterialProperties((Material)null);
+        Material altarMaterial = altar.GetComponent<MeshRenderer>().sharedMaterial;
+        MaterialAnalyzer.LogMaterialProperties(altar);
+        Assert.Same(altarMaterial, altar.GetComponent<MeshRenderer>().sharedMaterial);
         Assert.Contains("Error: [DioramaMod] Wasser-GameObject ist null!", Game.Log);
         Assert.Contains("Error: [DioramaMod] Kein Renderer auf dem Wasser-Objekt gefunden!", Game.Log);
         Assert.Contains("Error: [Thoracle] Kein Material oder Shader vorhanden!", Game.Log);
@@ -128,6 +132,9 @@ public class HelperTests
 
         PrefabMaterialScanner.FindPrefabsUsingMaterial("crystal");
         Assert.Contains("Log: [Match] Prefab: 'crystal_wall_1x1' -> Kind-Objekt: 'new' verwendet Material: 'crystal_wall' (Shader: Standard)", Game.Log);
+        Assert.Contains("Log: --- [Thoracle] Suche beendet. 1 Prefabs gefunden. ---", Game.Log);
+        Game.Log.Clear();
+        PrefabMaterialScanner.FindPrefabsUsingMaterial("Crystal");
         Assert.Contains("Log: --- [Thoracle] Suche beendet. 1 Prefabs gefunden. ---", Game.Log);
         ZNetScene scene = ZNetScene.instance;
         ZNetScene.instance = null;
@@ -141,6 +148,9 @@ public class HelperTests
         Assert.Contains("- Piece Name: $Thoracle_Piece_Altar | Category: Misc", tree);
         Assert.Contains("- WearNTear Health: 100", tree);
         Assert.Contains("- Collider : Default", tree);
+        var water = new GameObject("water") { layer = 4 };
+        water.AddComponent<BoxCollider>();
+        Assert.Contains("- Collider : Water", TransformUtility.PrintFullTree(water.transform, false));
         Assert.Contains("vertices[idx] = new Vector3(", TransformUtility.PrintFullTree(ZNetScene.instance.GetPrefab("Seagal").transform, false));
     }
 
@@ -162,15 +172,24 @@ public class HelperTests
         Material[] oceans = Resources.FindObjectsOfTypeAll<Material>().Where(m => m.shader != null && m.shader.name == "Custom/Water").ToArray();
         Shader shader = water.shader;
         Array.ForEach(oceans, m => m.shader = null);
+        foreach (string cache in new[] { "oceanSurfaceMaterial", "oceanCupMaterial", "originalOceanMaterial" })
+        {
+            typeof(MaterialCreator).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
         try
         {
             Assert.Null(PrefabMaterialScanner.GetRealOceanMaterial());
+            MaterialCreator.GetWaterSurfaceMaterial();
+            MaterialCreator.GetOceanCupMaterial();
             ValheimAssetThief.CopyOceanTextureToDiorama(new Material(shader));
         }
         finally
         {
             Array.ForEach(oceans, m => m.shader = shader);
         }
+        // The sea's materials, asked for before the game's water was loaded, are not kept: now they get its textures.
+        Assert.Same(water.GetTexture("_RandomFoamTex"), MaterialCreator.GetWaterSurfaceMaterial().GetTexture("_RainRipplesTex"));
+        Assert.Same(water.GetTexture("_RandomFoamTex"), MaterialCreator.GetOceanCupMaterial().GetTexture("_RainRipplesTex"));
         Assert.Contains("Warning: [Thoracle] Konnte das originale Ozean-Material im Speicher nicht finden. Verwende Fallback.", Game.Log);
     }
 
@@ -252,6 +271,7 @@ public class HelperTests
         Assert.Equal(("rain_drop", "Unlit/Transparent", Color.white, Registry.GetRenderQueue(Registry.ChildObject.Rain)), (rain.name, rain.shader.name, rain.GetColor("_EmissionColor"), rain.renderQueue));
         Assert.Equal(Registry.GetRenderQueue(Registry.ChildObject.Wind), MaterialCreator.GetWindStreakMaterial().renderQueue);
         Assert.Equal(Registry.GetRenderQueue(Registry.ChildObject.Fog), MaterialCreator.GetFogMaterial().renderQueue);
+        Assert.Equal(3000, MaterialCreator.GetMaterialByName("dragon_coldbreath_solid").renderQueue);
         Assert.Equal(("roundlog", "iron", "wood"), (MaterialCreator.GetTestMaterial().name, MaterialCreator.GetIronMaterial().name, MaterialCreator.GetWoodMaterial().name));
     }
 

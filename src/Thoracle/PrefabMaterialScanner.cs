@@ -57,9 +57,9 @@ namespace Thoracle
                     string shaderNameLower = (mat.shader != null ? mat.shader.name.ToLower() : "");
 
                     // Filter auf unsere Suchbegriffe
-                    if (matNameLower.Contains(name) ||
-                        matNameLower.Contains(name) ||
-                        shaderNameLower.Contains(name))
+                    if (matNameLower.Contains(name.ToLower()) ||
+                        matNameLower.Contains(name.ToLower()) ||
+                        shaderNameLower.Contains(name.ToLower()))
                     {
                         UnityEngine.Debug.Log($"[Match] Prefab: '{prefab.name}' -> Kind-Objekt: '{rend.gameObject.name}' verwendet Material: '{mat.name}' (Shader: {mat.shader.name})");
                         foundCount++;

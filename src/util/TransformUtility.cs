@@ -125,9 +125,7 @@ namespace Thoracle
                 // Collider?
                 else if (comp is Collider col)
                 {
-                    LayerMask mask = col.includeLayers;
-                    
-                    int number = mask;
+                    int number = col.gameObject.layer;
                    
                     String name = LayerMask.LayerToName(number);
                     
