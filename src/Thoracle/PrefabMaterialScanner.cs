@@ -41,6 +41,7 @@ namespace Thoracle
             // Hole alle registrierten Prefabs aus dem ZNetScene
             System.Collections.Generic.List<GameObject> prefabs = ZNetScene.instance.m_prefabs;
             int foundCount = 0;
+            string nameLower = name.ToLower();
 
             foreach (GameObject prefab in prefabs)
             {
@@ -57,9 +58,9 @@ namespace Thoracle
                     string shaderNameLower = (mat.shader != null ? mat.shader.name.ToLower() : "");
 
                     // Filter auf unsere Suchbegriffe
-                    if (matNameLower.Contains(name.ToLower()) ||
-                        matNameLower.Contains(name.ToLower()) ||
-                        shaderNameLower.Contains(name.ToLower()))
+                    if (matNameLower.Contains(nameLower) ||
+                        matNameLower.Contains(nameLower) ||
+                        shaderNameLower.Contains(nameLower))
                     {
                         UnityEngine.Debug.Log($"[Match] Prefab: '{prefab.name}' -> Kind-Objekt: '{rend.gameObject.name}' verwendet Material: '{mat.name}' (Shader: {mat.shader.name})");
                         foundCount++;

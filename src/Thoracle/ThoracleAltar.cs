@@ -609,10 +609,6 @@ namespace Thoracle
                 {
                     var visual = UpdateVisual(i);
                     
-                    // Get base scale from quality
-                    float qualityScale;
-                    FishScaleByQuality.TryGetValue(quality, out qualityScale);
-                    
                     MeshRenderer meshRenderer = visual.GetComponentInChildren<MeshRenderer>();
                     if (meshRenderer != null && meshRenderer.material != null)
                     {
